@@ -1,0 +1,202 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Web;
+
+namespace RalbeTo
+{
+    /// <summary>
+    /// Base for every directory source; callers use Search(number, cutDigits) so the trim count is
+    /// set before the subclass search runs.
+    /// </summary>
+    public abstract class ContactLookup
+    {
+        // Datasource enumeration
+        public enum DatasourceType
+        {
+            TelSearchCH = 1,
+            LDAP = 2,
+            KlicktelDE = 3,
+            TwixTel = 4
+        }
+
+        /// <summary>
+        /// Number of trailing digits the subclasses may strip, one per retry, after the exact
+        /// number fails.
+        /// </summary>
+        public int cutDigits = 3;
+
+        public Address Search(string strTelNumber, int intCutDigits)
+        {
+            // Stored on the instance, so the value persists for any later Search call on the same
+            // object.
+            this.cutDigits = intCutDigits;
+            Address objAddress = Search(strTelNumber);
+            // Records the number actually passed in, after any regex replacement, not the raw
+            // dialed text.
+            objAddress.SearchString = strTelNumber;
+            return objAddress;
+        }
+
+        public abstract Address Search(string strTelNumber);
+    };
+
+    internal class ContactLookupTwixtel : ContactLookup
+    {
+        [DllImport("twxapi32.dll")]
+        private static extern bool TwixInitializeEngine(string strPath);
+
+        [DllImport("twxapi32.dll")]
+        private static extern bool TwixUnInitializeEngine();
+
+        [DllImport("twxapi32.dll")]
+        private static extern bool TwixSetSearchFirstName(string strFirstName);
+
+        [DllImport("twxapi32.dll")]
+        private static extern bool TwixSetSearchName(string strName);
+
+        [DllImport("twxapi32.dll")]
+        private static extern bool TwixSetSearchZipCity(string strZipCity);
+
+        [DllImport("twxapi32.dll")]
+        private static extern bool TwixSetSearchPhone(string strPhoneNumber);
+
+        [DllImport("twxapi32.dll")]
+        private static extern Int32 TwixSearch();
+
+        [DllImport("twxapi32.dll")]
+        private static extern bool TwixGetSearchResult(Int32 intID);
+
+        [DllImport("twxapi32.dll")]
+        private static extern bool TwixClearSearchEntries();
+
+        [DllImport("twxapi32.dll")]
+        private static extern bool TwixSetShowMessages(bool bolShowMessage);
+
+        [DllImport("twxapi32.dll")]
+        private static extern bool TwixSetSearchOnlyInName(bool bolSearchOnlyInNames);
+
+        [DllImport("twxapi32.dll")]
+        private static extern Int32 TwixGetFollowCount();
+
+        [DllImport("twxapi32.dll")]
+        private static extern bool TwixSetParentWindow(Int32 intHandle);
+
+        [DllImport("twxapi32.dll")]
+        private static extern bool TwixGetMainEntry(Int32 intID, ref string strBuffer, ref Int32 intBuffer);
+
+        [DllImport("twxapi32.dll")]
+        private static extern bool TwixGetFollowEntry(Int32 intFollowNo, Int32 intIDFollowEntry, ref string strBuffer, ref Int32 intBuffer);
+
+        private string pPath = String.Empty;
+
+        public ContactLookupTwixtel()
+        {
+
+        }
+
+        public ContactLookupTwixtel(string strPath) : this()
+        {
+            this.pPath = strPath;
+        }
+
+        /// <summary>
+        /// Reverse lookup through the native TwixTel engine, retrying with up to cutDigits trailing
+        /// digits removed.
+        /// </summary>
+        public override Address Search(string strTelNumber)
+        {
+            Address objAddress = new Address();
+
+            try
+            {
+                Int32 bufferChars = 255;
+                string strBuffer = String.Empty;
+
+                // Parameters
+                bool bolResult = false;
+                int intSearchResultCount = 0;
+                int i = 0;
+                string strSearchTelephoneNumber = String.Empty;
+                string strResult = String.Empty;
+
+                // Slots 1 to 49 are filled; index 0 stays unused so the engine's 1-based entry IDs
+                // map directly.
+                int  intResultSetEntryCount = 49; // Max. 49 available results (Min 17)
+                string[] strResultSetEntries = new string[intResultSetEntryCount + 1]; 
+
+                // Overall logging
+                Logger.Log("Search TwixTel for: " + strTelNumber);
+
+                // Init Twixtel
+                bolResult = TwixInitializeEngine(pPath);
+                Logger.Log("Connection to TwixTel " + pPath + ": " + bolResult.ToString());
+
+                // With cutDigits 3 and "0441234567" this tries "0441234567", "044123456",
+                // "04412345", "0441234"; a number shorter than cutDigits throws in Substring and
+                // is caught below.
+                for (i = 0; i <= cutDigits; i++)
+                {
+                    strSearchTelephoneNumber = strTelNumber.Substring(0, strTelNumber.Length - i);
+
+                    // Before each search
+                    bolResult = TwixClearSearchEntries();
+                    bolResult = TwixSetSearchOnlyInName(false);
+
+                    // Search reverse
+                    bolResult = TwixSetSearchPhone(strSearchTelephoneNumber);
+                    bolResult = TwixSetShowMessages(false);
+                    intSearchResultCount = TwixSearch();
+                    Logger.Log("Loop: " + i + " Found: " + intSearchResultCount);
+
+                    if (intSearchResultCount > 0)
+                    {
+                        bolResult = TwixGetSearchResult(1);
+
+                        // If the first result cannot be fetched, the loop stops without trying
+                        // shorter numbers.
+                        if (!bolResult) break;
+
+                        for (int ii = 1; ii <= intResultSetEntryCount; ii++)
+                        {
+                            // The buffer is refilled with 255 spaces each pass because the call
+                            // may shrink bufferChars.
+                            strBuffer = "".PadLeft(bufferChars);
+                            bolResult = TwixGetMainEntry(ii, ref strBuffer, ref bufferChars);
+
+                            // Min guards against a returned length larger than the buffer string.
+                            strResult = strBuffer.Substring(0, Math.Min(bufferChars, strBuffer.Length));
+
+                            strResultSetEntries[ii] = strResult.Trim();
+                        }
+                        break;
+                    }
+                }
+
+                // Close Twixtel connection
+                bolResult = TwixUnInitializeEngine();
+
+                // Quality is the number of digits removed; if nothing was found it ends at
+                // cutDigits + 1.
+                objAddress.Quality = i;
+                objAddress.DataSource = "TwixTel";
+                // Fields come from fixed entry positions, for example 11 and 12 for the street;
+                // all stay null when nothing was found.
+                objAddress.Name = strResultSetEntries[2];
+                objAddress.Firstname = strResultSetEntries[4];
+                objAddress.Adresse = (strResultSetEntries[11] + " " + strResultSetEntries[12]).Trim();
+                objAddress.ZIP = strResultSetEntries[17];
+                objAddress.City = strResultSetEntries[18];
+                objAddress.TelephoneNumber = strResultSetEntries[23] + strResultSetEntries[24];
+             
+
+            }
+            catch (Exception ex)
+            {
+                Logger.Log("ContactLookupTwixTel: Exception: " + ex.ToString());
+            }
+
+            return objAddress;
+        }
+
+    }
+}
