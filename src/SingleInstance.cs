@@ -79,11 +79,13 @@ namespace RalbeTo
                         {
                             server.WaitForConnection();
                             string argument = string.Empty;
-                            // Reads until the client closes. Several lines are joined with no
+                            // Reads until the client closes, which ReadLine tells by null where the
+                            // pipe still reports a connection. Several lines are joined with no
                             // separator.
-                            while (server.IsConnected)
+                            string line;
+                            while (server.IsConnected && (line = reader.ReadLine()) != null)
                             {
-                                argument += reader.ReadLine();
+                                argument += line;
                             }
                             CallOnArgumentsReceived(argument);
                             // Disconnects so the same server stream can accept the next instance.

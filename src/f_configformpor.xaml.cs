@@ -67,7 +67,7 @@ namespace RalbeTo
                 cmbAvailability.ItemsSource = LoadPORItemAvailabilityEnum();
                 cmbPORAction.ItemsSource = LoadPORItemReactionEnum();
                 PORItems.ItemsSource = LoadPORItems();
-                cmdOk.IsEnabled = config.RunCmdItems.Source == ConfigSource.GPO ? false : true;
+                cmdOk.IsEnabled = config.PORItems.Source == ConfigSource.GPO ? false : true;
             }
             catch (Exception ex)
             {

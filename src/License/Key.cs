@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using System.Security.Cryptography;
 
-namespace License
+namespace RalbeTo.License
 {
     internal class Key
     {

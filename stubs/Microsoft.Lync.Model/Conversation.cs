@@ -1,0 +1,154 @@
+// Stand-in for the conversation part of the Lync client SDK; see LyncClient.cs.
+using System;
+using System.Collections.Generic;
+
+namespace Microsoft.Lync.Model.Conversation
+{
+    /// <summary>
+    /// Reason given when a modality is rejected or disconnected. The numbers are the SDK's;
+    /// Expired stands after them.
+    /// </summary>
+    public enum ModalityDisconnectReason
+    {
+        None = 0,
+        Busy = 2,
+        Decline = 4,
+        DeclineEverywhere = 5,
+        ReplyOther = 6,
+        Expired = 7
+    }
+
+    public enum ModalityTypes
+    {
+        InstantMessage = 1,
+        AudioVideo = 2
+    }
+
+    public enum ModalityState
+    {
+        Invalid = -1,
+        Disconnected = 0,
+        Connecting = 1,
+        Notified = 2,
+        Joining = 3,
+        Connected = 4,
+        Suspended = 5,
+        OnHold = 6,
+        Disconnecting = 7,
+        Forwarding = 8,
+        Transferring = 9
+    }
+
+    public class ModalityStateChangedEventArgs : EventArgs
+    {
+        internal ModalityStateChangedEventArgs(ModalityState oldState, ModalityState newState)
+        {
+            OldState = oldState;
+            NewState = newState;
+        }
+
+        public ModalityState OldState { get; private set; }
+
+        public ModalityState NewState { get; private set; }
+    }
+
+    public class ConversationManager
+    {
+        private readonly List<Conversation> lstConversations = new List<Conversation>();
+
+        internal ConversationManager() { }
+
+        public IList<Conversation> Conversations { get { return lstConversations.AsReadOnly(); } }
+
+        /// <summary>
+        /// Starts a new conversation with no participant but the user.
+        /// </summary>
+        public Conversation AddConversation()
+        {
+            Conversation objConversation = new Conversation();
+            lstConversations.Add(objConversation);
+            return objConversation;
+        }
+    }
+
+    public class Conversation
+    {
+        private readonly List<Participant> lstParticipants = new List<Participant>();
+
+        internal Conversation()
+        {
+            Modalities = new Dictionary<ModalityTypes, Modality>
+            {
+                { ModalityTypes.AudioVideo, new AVModality(this) }
+            };
+        }
+
+        public IList<Participant> Participants { get { return lstParticipants.AsReadOnly(); } }
+
+        public IDictionary<ModalityTypes, Modality> Modalities { get; private set; }
+
+        public Participant AddParticipant(Contact contact)
+        {
+            Participant objParticipant = new Participant(contact);
+            lstParticipants.Add(objParticipant);
+            return objParticipant;
+        }
+    }
+
+    public class Participant
+    {
+        internal Participant(Contact contact)
+        {
+            Contact = contact;
+        }
+
+        public Contact Contact { get; private set; }
+    }
+
+    public class Modality
+    {
+        internal Modality(Conversation conversation)
+        {
+            Conversation = conversation;
+            State = ModalityState.Disconnected;
+        }
+
+        public event EventHandler<ModalityStateChangedEventArgs> ModalityStateChanged;
+
+        public Conversation Conversation { get; private set; }
+
+        public ModalityState State { get; private set; }
+
+        /// <summary>
+        /// Connects the modality to the conversation's participants; with no participant to
+        /// reach it fails.
+        /// </summary>
+        public IAsyncResult BeginConnect(AsyncCallback modalityCallback, object state)
+        {
+            if (Conversation.Participants.Count == 0)
+            {
+                throw new InvalidOperationException("The conversation has no participant to connect to.");
+            }
+            SetState(ModalityState.Connecting);
+            return CompletedAsyncResult.Complete(modalityCallback, state);
+        }
+
+        public void EndConnect(IAsyncResult asyncResult) { }
+
+        internal void SetState(ModalityState newState)
+        {
+            ModalityState objOldState = State;
+            State = newState;
+            EventHandler<ModalityStateChangedEventArgs> handler = ModalityStateChanged;
+            if (handler != null)
+            {
+                handler(this, new ModalityStateChangedEventArgs(objOldState, newState));
+            }
+        }
+    }
+
+    public class AVModality : Modality
+    {
+        internal AVModality(Conversation conversation) : base(conversation) { }
+    }
+}

@@ -1,0 +1,113 @@
+// Stand-in for the Lync client SDK (Microsoft.Lync.Model.dll), which no registry serves.
+// The Lync client is the host program; this assembly keeps only the members RalbeTo calls,
+// under the SDK's names and signatures, so the real Microsoft.Lync.Model.dll can take its
+// place on a machine with Lync. The client it hands out is not signed in and has no
+// conversations until RalbeTo starts one.
+using System;
+using System.Threading;
+using Microsoft.Lync.Model.Conversation;
+
+namespace Microsoft.Lync.Model
+{
+    /// <summary>
+    /// Sign-in state of the client.
+    /// </summary>
+    public enum ClientState
+    {
+        Invalid = -1,
+        Uninitialized = 0,
+        SignedOut = 1,
+        SigningIn = 2,
+        SignedIn = 3,
+        SigningOut = 4,
+        ShuttingDown = 5
+    }
+
+    public class LyncClient
+    {
+        private static LyncClient objClient;
+
+        private LyncClient()
+        {
+            State = ClientState.SignedOut;
+            ConversationManager = new ConversationManager();
+            ContactManager = new ContactManager();
+        }
+
+        /// <summary>
+        /// The one client of this process.
+        /// </summary>
+        public static LyncClient GetClient()
+        {
+            if (objClient == null)
+            {
+                objClient = new LyncClient();
+            }
+            return objClient;
+        }
+
+        public ClientState State { get; private set; }
+
+        public ConversationManager ConversationManager { get; private set; }
+
+        public ContactManager ContactManager { get; private set; }
+    }
+
+    public class Contact
+    {
+        internal Contact(string uri)
+        {
+            Uri = uri;
+        }
+
+        public string Uri { get; private set; }
+    }
+
+    public class ContactManager
+    {
+        internal ContactManager() { }
+
+        /// <summary>
+        /// A contact for a sip: or tel: URI.
+        /// </summary>
+        public Contact GetContactByUri(string contactUri)
+        {
+            if (string.IsNullOrEmpty(contactUri))
+            {
+                throw new ArgumentException("contactUri");
+            }
+            return new Contact(contactUri);
+        }
+    }
+
+    /// <summary>
+    /// An operation that completed when it was started.
+    /// </summary>
+    internal class CompletedAsyncResult : IAsyncResult
+    {
+        private readonly ManualResetEvent objWaitHandle = new ManualResetEvent(true);
+
+        internal CompletedAsyncResult(object state)
+        {
+            AsyncState = state;
+        }
+
+        public object AsyncState { get; private set; }
+
+        public WaitHandle AsyncWaitHandle { get { return objWaitHandle; } }
+
+        public bool CompletedSynchronously { get { return true; } }
+
+        public bool IsCompleted { get { return true; } }
+
+        internal static IAsyncResult Complete(AsyncCallback callback, object state)
+        {
+            IAsyncResult objResult = new CompletedAsyncResult(state);
+            if (callback != null)
+            {
+                callback(objResult);
+            }
+            return objResult;
+        }
+    }
+}
