@@ -52,11 +52,23 @@ namespace Microsoft.Lync.Model.Conversation
         public ModalityState NewState { get; private set; }
     }
 
+    public class ConversationManagerEventArgs : EventArgs
+    {
+        internal ConversationManagerEventArgs(Conversation conversation)
+        {
+            Conversation = conversation;
+        }
+
+        public Conversation Conversation { get; private set; }
+    }
+
     public class ConversationManager
     {
         private readonly List<Conversation> lstConversations = new List<Conversation>();
 
         internal ConversationManager() { }
+
+        public event EventHandler<ConversationManagerEventArgs> ConversationAdded;
 
         public IList<Conversation> Conversations { get { return lstConversations.AsReadOnly(); } }
 
@@ -67,6 +79,11 @@ namespace Microsoft.Lync.Model.Conversation
         {
             Conversation objConversation = new Conversation();
             lstConversations.Add(objConversation);
+            EventHandler<ConversationManagerEventArgs> handler = ConversationAdded;
+            if (handler != null)
+            {
+                handler(this, new ConversationManagerEventArgs(objConversation));
+            }
             return objConversation;
         }
     }

@@ -23,6 +23,19 @@ namespace Microsoft.Lync.Model
         ShuttingDown = 5
     }
 
+    public class ClientStateChangedEventArgs : EventArgs
+    {
+        internal ClientStateChangedEventArgs(ClientState oldState, ClientState newState)
+        {
+            OldState = oldState;
+            NewState = newState;
+        }
+
+        public ClientState OldState { get; private set; }
+
+        public ClientState NewState { get; private set; }
+    }
+
     public class LyncClient
     {
         private static LyncClient objClient;
@@ -45,6 +58,13 @@ namespace Microsoft.Lync.Model
             }
             return objClient;
         }
+
+        /// <summary>
+        /// The stand-in never signs in, so its state never changes and this is never raised.
+        /// </summary>
+#pragma warning disable 0067
+        public event EventHandler<ClientStateChangedEventArgs> StateChanged;
+#pragma warning restore 0067
 
         public ClientState State { get; private set; }
 
