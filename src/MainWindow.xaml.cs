@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -16,6 +17,7 @@ namespace RalbeTo
         private Configuration config;
         private LyncClient objLyncClient;
         private CallHistory objCallHistory = new CallHistory();
+        private HashSet<Conversation> lstIncomingCalls = new HashSet<Conversation>();
 
         public MainWindow()
         {
@@ -108,7 +110,13 @@ namespace RalbeTo
         {
             try
             {
-                e.Conversation.Modalities[ModalityTypes.AudioVideo].ModalityStateChanged += AVModality_ModalityStateChanged;
+                Modality objAVModality = e.Conversation.Modalities[ModalityTypes.AudioVideo];
+                objAVModality.ModalityStateChanged += AVModality_ModalityStateChanged;
+                // An incoming call already rings when its conversation is added.
+                if (objAVModality.State == ModalityState.Notified)
+                {
+                    OnAVModalityState(objAVModality, ModalityState.Disconnected, ModalityState.Notified);
+                }
             }
             catch (Exception ex)
             {
@@ -120,11 +128,208 @@ namespace RalbeTo
         {
             try
             {
-                Dispatcher.BeginInvoke(new Action(ShowClientState));
+                OnAVModalityState((Modality)sender, e.OldState, e.NewState);
             }
             catch (Exception ex)
             {
                 Logger.Log("MainWindow: " + ex.ToString());
+            }
+        }
+
+        /// <summary>
+        /// Each state of an audio call runs the matching command; a ringing incoming call is
+        /// handled and goes into the call history.
+        /// </summary>
+        private void OnAVModalityState(Modality objAVModality, ModalityState objOldState, ModalityState objNewState)
+        {
+            Conversation objConversation = objAVModality.Conversation;
+            Logger.Log("Audio call: " + objOldState.ToString() + " -> " + objNewState.ToString());
+
+            if (objNewState == ModalityState.Notified)
+            {
+                lock (lstIncomingCalls) lstIncomingCalls.Add(objConversation);
+            }
+            RunCommand(objConversation, objOldState, objNewState);
+            if (objNewState == ModalityState.Notified)
+            {
+                HandleIncomingCall(objConversation, objAVModality);
+            }
+            if (objNewState == ModalityState.Disconnected)
+            {
+                lock (lstIncomingCalls) lstIncomingCalls.Remove(objConversation);
+            }
+            Dispatcher.BeginInvoke(new Action(ShowClientState));
+        }
+
+        /// <summary>
+        /// The inviting participant's URI for an incoming call, else the first other participant's.
+        /// </summary>
+        private string OtherPartyUri(Conversation objConversation)
+        {
+            object objInviter;
+            bool bolIncoming;
+            lock (lstIncomingCalls) bolIncoming = lstIncomingCalls.Contains(objConversation);
+            if (bolIncoming && objConversation.Properties.TryGetValue(ConversationProperty.Inviter, out objInviter) && objInviter is Contact)
+            {
+                return ((Contact)objInviter).Uri;
+            }
+            Participant objParticipant = objConversation.Participants.FirstOrDefault(o => !o.IsSelf);
+            return objParticipant == null ? string.Empty : objParticipant.Contact.Uri;
+        }
+
+        /// <summary>
+        /// While EnableRunCmd is set, runs the command rules for the call event that the new state
+        /// stands for.
+        /// </summary>
+        private void RunCommand(Conversation objConversation, ModalityState objOldState, ModalityState objNewState)
+        {
+            try
+            {
+                if (!config.EnableRunCmd.Value) return;
+
+                bool bolIncoming;
+                lock (lstIncomingCalls) bolIncoming = lstIncomingCalls.Contains(objConversation);
+                RunCmdItem.RunCmdEvent objEvent;
+                switch (objNewState)
+                {
+                    case ModalityState.Notified: objEvent = RunCmdItem.RunCmdEvent.CallingIn; break;
+                    case ModalityState.Connecting:
+                        if (bolIncoming) return;
+                        objEvent = RunCmdItem.RunCmdEvent.CallingOut;
+                        break;
+                    case ModalityState.Joining: objEvent = RunCmdItem.RunCmdEvent.Joining; break;
+                    case ModalityState.Connected:
+                        if (objOldState == ModalityState.OnHold) objEvent = RunCmdItem.RunCmdEvent.Resume;
+                        else objEvent = bolIncoming ? RunCmdItem.RunCmdEvent.ConnectedIn : RunCmdItem.RunCmdEvent.ConnectedOut;
+                        break;
+                    case ModalityState.Disconnected: objEvent = RunCmdItem.RunCmdEvent.Disconnected; break;
+                    case ModalityState.OnHold: objEvent = RunCmdItem.RunCmdEvent.OnHold; break;
+                    case ModalityState.Transferring: objEvent = RunCmdItem.RunCmdEvent.Transferring; break;
+                    case ModalityState.Forwarding: objEvent = RunCmdItem.RunCmdEvent.Forwarding; break;
+                    default: return;
+                }
+
+                new RunCmd(config.RunCmdItems.Value).Execute(OtherPartyUri(objConversation), objEvent);
+            }
+            catch (Exception ex)
+            {
+                Logger.Log("RunCommand: " + ex.ToString());
+            }
+        }
+
+        /// <summary>
+        /// Presence rules first, then busy handling while the user is on another call, decide the
+        /// reaction; the call goes into the history with the behaviour applied.
+        /// </summary>
+        private void HandleIncomingCall(Conversation objConversation, Modality objAVModality)
+        {
+            try
+            {
+                string strCallerID = OtherPartyUri(objConversation);
+                object objValue;
+                bool bolDelegated = objConversation.Properties.TryGetValue(ConversationProperty.RepresentedBy, out objValue) && objValue != null;
+                bool bolForwarded = objConversation.Properties.TryGetValue(ConversationProperty.TransferredBy, out objValue) && objValue != null;
+                string strReferredBy = string.Empty;
+                Participant objCaller = objConversation.Participants.FirstOrDefault(o => o.Contact.Uri == strCallerID);
+                if (objCaller != null && objCaller.Properties.TryGetValue(ParticipantProperty.ReferredByUri, out objValue) && objValue != null)
+                {
+                    strReferredBy = objValue.ToString();
+                }
+                Logger.Log("Incoming call: " + strCallerID + " delegated: " + bolDelegated + " forwarded: " + bolForwarded + " referred by: " + strReferredBy);
+
+                BusyBehaviorType objReaction = BusyBehaviorType.None;
+                string strTarget = string.Empty;
+                bool bolDecided = false;
+                if (config.EnablePOR.Value)
+                {
+                    POR.PORItem objRule = new POR(config.PORItems.Value).Match(strCallerID, OwnAvailability());
+                    if (objRule != null)
+                    {
+                        bolDecided = true;
+                        objReaction = objRule.ReactionType;
+                        strTarget = objRule.Value;
+                    }
+                }
+                if (!bolDecided && config.EnableBusyCalls.Value && IsOnCall(objConversation))
+                {
+                    objReaction = config.BusyBehavior.Value;
+                    strTarget = config.BusyContactURI.Value;
+                }
+
+                objReaction = React(objAVModality, objReaction, strTarget, strCallerID, bolDelegated, bolForwarded);
+
+                CallHistoryItem objHistoryItem = new CallHistoryItem(strCallerID, objReaction, null, bolDelegated, bolForwarded, strReferredBy);
+                Dispatcher.BeginInvoke(new Action(() => objCallHistory.Items.Add(objHistoryItem)));
+            }
+            catch (Exception ex)
+            {
+                Logger.Log("HandleIncomingCall: " + ex.ToString());
+            }
+        }
+
+        /// <summary>
+        /// The user's own availability, from the Self contact.
+        /// </summary>
+        private POR.PORItem.PORAvailability OwnAvailability()
+        {
+            return (POR.PORItem.PORAvailability)Convert.ToInt32(objLyncClient.Self.Contact.GetContactInformation(ContactInformationType.Availability));
+        }
+
+        /// <summary>
+        /// True while another conversation's audio call is connected or on hold.
+        /// </summary>
+        private bool IsOnCall(Conversation objConversation)
+        {
+            return objLyncClient.ConversationManager.Conversations.Any(c => c != objConversation
+                && (c.Modalities[ModalityTypes.AudioVideo].State == ModalityState.Connected || c.Modalities[ModalityTypes.AudioVideo].State == ModalityState.OnHold));
+        }
+
+        /// <summary>
+        /// Applies a reaction to a ringing call and returns the behaviour applied: Busy rejects
+        /// with the configured reason (and answers by instant message for ReplyOther), VoiceMail
+        /// declines so the call goes to voice mail, Forward forwards to the target.
+        /// </summary>
+        private BusyBehaviorType React(Modality objAVModality, BusyBehaviorType objReaction, string strTarget, string strCallerID, bool bolDelegated, bool bolForwarded)
+        {
+            switch (objReaction)
+            {
+                case BusyBehaviorType.Busy:
+                    ModalityDisconnectReason objReason = bolDelegated ? config.BusyDisconnectReasonDelegated.Value
+                        : bolForwarded ? config.BusyDisconnectReasonForwarded.Value : config.BusyDisconnectReason.Value;
+                    if (objReason == ModalityDisconnectReason.ReplyOther)
+                    {
+                        SendInstantMessage(strCallerID, config.BusyIMAnswer.Value);
+                    }
+                    objAVModality.Reject(objReason);
+                    break;
+                case BusyBehaviorType.VoiceMail:
+                    objAVModality.Reject(ModalityDisconnectReason.Decline);
+                    break;
+                case BusyBehaviorType.Forward:
+                    if (string.IsNullOrEmpty(strTarget))
+                    {
+                        Logger.Log("Incoming call: no forward target, the call is left alone.");
+                        return BusyBehaviorType.None;
+                    }
+                    objAVModality.BeginForward(objLyncClient.ContactManager.GetContactByUri(strTarget), ar => objAVModality.EndForward(ar), null);
+                    break;
+            }
+            Logger.Log("Incoming call: " + objReaction.ToString() + " " + strTarget);
+            return objReaction;
+        }
+
+        private void SendInstantMessage(string strUri, string strMessage)
+        {
+            try
+            {
+                Conversation objConversation = objLyncClient.ConversationManager.AddConversation();
+                objConversation.AddParticipant(objLyncClient.ContactManager.GetContactByUri(strUri));
+                InstantMessageModality objIMModality = (InstantMessageModality)objConversation.Modalities[ModalityTypes.InstantMessage];
+                objIMModality.BeginSendMessage(strMessage, ar => objIMModality.EndSendMessage(ar), null);
+            }
+            catch (Exception ex)
+            {
+                Logger.Log("SendInstantMessage: " + ex.ToString());
             }
         }
 

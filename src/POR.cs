@@ -53,6 +53,31 @@ namespace RalbeTo
             }
         }
 
+        /// <summary>
+        /// The first item whose availability is the user's (None matches any) and whose match
+        /// expression matches the caller ID decides the reaction; null when no item does. An item
+        /// with an invalid expression is logged and skipped.
+        /// </summary>
+        public PORItem Match(string strCallerID, PORItem.PORAvailability objAvailability)
+        {
+            foreach (PORItem objItem in Items)
+            {
+                try
+                {
+                    if ((objItem.Availability == PORItem.PORAvailability.None || objItem.Availability == objAvailability)
+                        && Regex.IsMatch(strCallerID, objItem.MatchExp))
+                    {
+                        return objItem;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Logger.Log("POR: " + ex.ToString());
+                }
+            }
+            return null;
+        }
+
         #region Types
         public class PORItem
         {

@@ -24,6 +24,22 @@ namespace Microsoft.Lync.Model.Conversation
         AudioVideo = 2
     }
 
+    /// <summary>
+    /// Conversation properties RalbeTo reads: who invited, and whether the call was retargeted
+    /// from a boss (delegated) or transferred to the user.
+    /// </summary>
+    public enum ConversationProperty
+    {
+        Inviter,
+        TransferredBy,
+        RepresentedBy
+    }
+
+    public enum ParticipantProperty
+    {
+        ReferredByUri
+    }
+
     public enum ModalityState
     {
         Invalid = -1,
@@ -96,9 +112,13 @@ namespace Microsoft.Lync.Model.Conversation
         {
             Modalities = new Dictionary<ModalityTypes, Modality>
             {
+                { ModalityTypes.InstantMessage, new InstantMessageModality(this) },
                 { ModalityTypes.AudioVideo, new AVModality(this) }
             };
+            Properties = new Dictionary<ConversationProperty, object>();
         }
+
+        public IDictionary<ConversationProperty, object> Properties { get; private set; }
 
         public IList<Participant> Participants { get { return lstParticipants.AsReadOnly(); } }
 
@@ -117,9 +137,14 @@ namespace Microsoft.Lync.Model.Conversation
         internal Participant(Contact contact)
         {
             Contact = contact;
+            Properties = new Dictionary<ParticipantProperty, object>();
         }
 
         public Contact Contact { get; private set; }
+
+        public bool IsSelf { get; private set; }
+
+        public IDictionary<ParticipantProperty, object> Properties { get; private set; }
     }
 
     public class Modality
@@ -152,6 +177,34 @@ namespace Microsoft.Lync.Model.Conversation
 
         public void EndConnect(IAsyncResult asyncResult) { }
 
+        /// <summary>
+        /// Declines a ringing invitation; the modality is disconnected.
+        /// </summary>
+        public void Reject(ModalityDisconnectReason reason)
+        {
+            if (State != ModalityState.Notified)
+            {
+                throw new InvalidOperationException("Only a ringing modality can be rejected.");
+            }
+            SetState(ModalityState.Disconnected);
+        }
+
+        /// <summary>
+        /// Forwards a ringing invitation to the contact.
+        /// </summary>
+        public IAsyncResult BeginForward(Contact contact, AsyncCallback modalityCallback, object state)
+        {
+            if (State != ModalityState.Notified)
+            {
+                throw new InvalidOperationException("Only a ringing modality can be forwarded.");
+            }
+            SetState(ModalityState.Forwarding);
+            SetState(ModalityState.Disconnected);
+            return CompletedAsyncResult.Complete(modalityCallback, state);
+        }
+
+        public void EndForward(IAsyncResult asyncResult) { }
+
         internal void SetState(ModalityState newState)
         {
             ModalityState objOldState = State;
@@ -167,5 +220,28 @@ namespace Microsoft.Lync.Model.Conversation
     public class AVModality : Modality
     {
         internal AVModality(Conversation conversation) : base(conversation) { }
+    }
+
+    public class InstantMessageModality : Modality
+    {
+        internal InstantMessageModality(Conversation conversation) : base(conversation) { }
+
+        /// <summary>
+        /// Sends a message to the conversation's participants; with no participant it fails.
+        /// </summary>
+        public IAsyncResult BeginSendMessage(string message, AsyncCallback modalityCallback, object state)
+        {
+            if (Conversation.Participants.Count == 0)
+            {
+                throw new InvalidOperationException("The conversation has no participant to send to.");
+            }
+            if (State != ModalityState.Connected)
+            {
+                SetState(ModalityState.Connected);
+            }
+            return CompletedAsyncResult.Complete(modalityCallback, state);
+        }
+
+        public void EndSendMessage(IAsyncResult asyncResult) { }
     }
 }

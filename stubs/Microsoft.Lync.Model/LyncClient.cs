@@ -4,6 +4,7 @@
 // place on a machine with Lync. The client it hands out is not signed in and has no
 // conversations until RalbeTo starts one.
 using System;
+using System.Collections.Generic;
 using System.Threading;
 using Microsoft.Lync.Model.Conversation;
 
@@ -36,6 +37,15 @@ namespace Microsoft.Lync.Model
         public ClientState NewState { get; private set; }
     }
 
+    /// <summary>
+    /// Kinds of contact information.
+    /// </summary>
+    public enum ContactInformationType
+    {
+        Availability = 0,
+        DisplayName = 10
+    }
+
     public class LyncClient
     {
         private static LyncClient objClient;
@@ -45,6 +55,7 @@ namespace Microsoft.Lync.Model
             State = ClientState.SignedOut;
             ConversationManager = new ConversationManager();
             ContactManager = new ContactManager();
+            Self = new Self();
         }
 
         /// <summary>
@@ -71,6 +82,22 @@ namespace Microsoft.Lync.Model
         public ConversationManager ConversationManager { get; private set; }
 
         public ContactManager ContactManager { get; private set; }
+
+        public Self Self { get; private set; }
+    }
+
+    /// <summary>
+    /// The signed-in user; the stand-in's user is offline.
+    /// </summary>
+    public class Self
+    {
+        internal Self()
+        {
+            Contact = new Contact("sip:user@localhost");
+            Contact.Information[ContactInformationType.Availability] = 18500;
+        }
+
+        public Contact Contact { get; private set; }
     }
 
     public class Contact
@@ -80,7 +107,18 @@ namespace Microsoft.Lync.Model
             Uri = uri;
         }
 
+        internal readonly Dictionary<ContactInformationType, object> Information = new Dictionary<ContactInformationType, object>();
+
         public string Uri { get; private set; }
+
+        /// <summary>
+        /// The contact's information of that kind, null when it is not known.
+        /// </summary>
+        public object GetContactInformation(ContactInformationType contactInformationType)
+        {
+            object objValue;
+            return Information.TryGetValue(contactInformationType, out objValue) ? objValue : null;
+        }
     }
 
     public class ContactManager
