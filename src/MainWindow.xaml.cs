@@ -1,8 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
+using RalbeTo.Hotkey;
 using Microsoft.Lync.Model;
 using Microsoft.Lync.Model.Conversation;
 
@@ -18,6 +22,7 @@ namespace RalbeTo
         private LyncClient objLyncClient;
         private CallHistory objCallHistory = new CallHistory();
         private HashSet<Conversation> lstIncomingCalls = new HashSet<Conversation>();
+        private HotKey objHotKey;
 
         public MainWindow()
         {
@@ -32,6 +37,7 @@ namespace RalbeTo
                 tbIcon.ForceCreate(false);
 
                 ConnectLyncClient();
+                App.SingleInstance.ArgumentsReceived += SingleInstance_ArgumentsReceived;
             }
             catch (Exception ex)
             {
@@ -40,13 +46,138 @@ namespace RalbeTo
         }
 
         /// <summary>
-        /// Applies the settings that act at once: logging and the UI culture.
+        /// Applies the settings that act at once: logging, the UI culture and the hotkey.
         /// </summary>
         private void ApplyConfiguration()
         {
             Logger.LoggingEnabled = config.DebugLogging.Value;
             App.SelectCulture(config.CultureInfo.Value);
+            RegisterHotKey();
         }
+
+        #region Hotkey dialer
+        /// <summary>
+        /// Registers HotKeyDialModifier + HotKeyDialKey while EnableHotkeyDialer is set, replacing
+        /// an earlier registration.
+        /// </summary>
+        private void RegisterHotKey()
+        {
+            try
+            {
+                if (objHotKey != null)
+                {
+                    objHotKey.Dispose();
+                    objHotKey = null;
+                }
+                if (!config.EnableHotkeyDialer.Value) return;
+
+                objHotKey = new HotKey(config.HotKeyDialModifier.Value, config.HotKeyDialKey.Value, this);
+                objHotKey.HotKeyPressed += HotKey_HotKeyPressed;
+            }
+            catch (Exception ex)
+            {
+                Logger.Log("RegisterHotKey: " + ex.ToString());
+            }
+        }
+
+        /// <summary>
+        /// Copies the selection of the foreground application to the clipboard (Ctrl+C) and dials
+        /// it.
+        /// </summary>
+        private void HotKey_HotKeyPressed(object sender, EventArgs e)
+        {
+            try
+            {
+                byte bytControl = (byte)KeyInterop.VirtualKeyFromKey(Key.LeftCtrl);
+                byte bytC = (byte)KeyInterop.VirtualKeyFromKey(Key.C);
+                HotKeyWinApi.keybd_event(bytControl, 0, 0, UIntPtr.Zero);
+                HotKeyWinApi.keybd_event(bytC, 0, 0, UIntPtr.Zero);
+                HotKeyWinApi.keybd_event(bytC, 0, HotKeyWinApi.KeyEventKeyUp, UIntPtr.Zero);
+                HotKeyWinApi.keybd_event(bytControl, 0, HotKeyWinApi.KeyEventKeyUp, UIntPtr.Zero);
+                // The foreground application copies on its own thread.
+                Thread.Sleep(200);
+
+                DialNumber(Clipboard.GetText());
+            }
+            catch (Exception ex)
+            {
+                Logger.Log("HotKeyPressed: " + ex.ToString());
+            }
+        }
+
+        /// <summary>
+        /// A second launch's argument is dialled like the hotkey's selection, on the UI thread.
+        /// </summary>
+        private void SingleInstance_ArgumentsReceived(object sender, GenericEventArgs<string> e)
+        {
+            try
+            {
+                Logger.Log("Argument from a second instance: " + e.Data);
+                Dispatcher.BeginInvoke(new Action(() => DialNumber(e.Data)));
+            }
+            catch (Exception ex)
+            {
+                Logger.Log("ArgumentsReceived: " + ex.ToString());
+            }
+        }
+
+        /// <summary>
+        /// Normalizes the text and dials it, after the dial prompt when HotKeyDialPrompt is set.
+        /// </summary>
+        private void DialNumber(string strText)
+        {
+            try
+            {
+                string strNumber = NormalizeNumber(strText);
+                if (config.HotKeyDialPrompt.Value)
+                {
+                    HotkeyDialForm win = new HotkeyDialForm(strNumber);
+                    if (win.ShowDialog() != true) return;
+                    strNumber = win.NumberToDial;
+                }
+                CreateConversation(strNumber);
+            }
+            catch (Exception ex)
+            {
+                Logger.Log("DialNumber: " + ex.ToString());
+            }
+        }
+
+        /// <summary>
+        /// Applies the HotKeyDialNormalization entries (regex:replacement) in order, then puts the
+        /// country code in place of a single leading 0.
+        /// </summary>
+        private string NormalizeNumber(string strText)
+        {
+            string strNumber = (strText ?? string.Empty).Trim();
+            foreach (string strEntry in config.HotKeyDialNormalization.Value)
+            {
+                try
+                {
+                    // Split on colons outside quotes and unquoted, as the other lists are.
+                    string[] strFields = Regex.Split(strEntry, @"\:(?=(?:[^\""]*\""[^\""]*\"")*[^\""]*$)");
+                    for (int i = 0; i <= strFields.Length - 1; i++)
+                    {
+                        if (strFields[i].StartsWith("\""))
+                        {
+                            strFields[i] = strFields[i].Substring(1, strFields[i].Length - 2);
+                        }
+                    }
+                    strNumber = Regex.Replace(strNumber, strFields[0], strFields.Length > 1 ? strFields[1] : string.Empty);
+                }
+                catch (Exception ex)
+                {
+                    Logger.Log("HotkeyDialNormalization: " + ex.ToString());
+                }
+            }
+            if (Regex.IsMatch(strNumber, "^0(?!0)"))
+            {
+                strNumber = config.HotKeyDialCountryCode + strNumber.Substring(1);
+            }
+            Logger.Log("Normalized number: " + strText + " -> " + strNumber);
+            return strNumber;
+        }
+        #endregion
 
         #region Lync client
         private void ConnectLyncClient()

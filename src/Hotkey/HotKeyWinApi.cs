@@ -21,5 +21,13 @@ namespace RalbeTo.Hotkey
         [DllImport("user32.dll", SetLastError = true)]
         public static extern bool UnregisterHotKey(IntPtr hWnd, int id);
 
+        public const uint KeyEventKeyUp = 0x0002;
+
+        /// <summary>
+        /// Synthesizes a key press or release for the foreground application.
+        /// </summary>
+        [DllImport("user32.dll")]
+        public static extern void keybd_event(byte bVk, byte bScan, uint dwFlags, UIntPtr dwExtraInfo);
+
     }
 }
