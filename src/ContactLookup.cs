@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
 using System.Web;
 
 namespace RalbeTo
@@ -38,6 +39,94 @@ namespace RalbeTo
         }
 
         public abstract Address Search(string strTelNumber);
+
+        /// <summary>
+        /// Tries each configured rule in order; the first matching rule whose source finds an
+        /// address wins. Rules read "source:regex[:cutDigits[:replace]]"; a null entry is skipped.
+        /// </summary>
+        public static Address Search(Configuration config, string strNumber)
+        {
+            Address objAddress = new Address(); // Save data here
+            ContactLookup cl = null;            // Lookup object
+            string strSearchString = strNumber; // Prepared SearchString
+            int iCutDigits = 0;
+
+            // Run through the regex definitions
+            strSearchString = strSearchString.Replace(" ", "");
+
+            foreach ( var ContactLookupPattern in config.ContactLookupPatterns.Value )
+            {
+                // Configuration's default list ends with a null entry.
+                if (ContactLookupPattern == null) continue;
+
+                // Same pattern format and parsing as the datasource config dialog.
+                string[] strRegexArray = Regex.Split(ContactLookupPattern, @"\:(?=(?:[^\""]*\""[^\""]*\"")*[^\""]*$)");
+                for (int i = 0; i <= strRegexArray.Length - 1; i++)
+                {
+                    if (strRegexArray[i].Substring(0, 1) == "\"")
+                    {
+                        strRegexArray[i] = strRegexArray[i].Substring(1, strRegexArray[i].Length - 2);
+                    }
+                }
+
+                // Create ContactLookupSource-Types
+                ContactLookup.DatasourceType dsContactLookupSource = (ContactLookup.DatasourceType)Convert.ToInt32(strRegexArray[0]);
+                string strRegEx = strRegexArray[1];
+                string strRegExReplace = "$0";
+
+                // Cut off
+                if (strRegexArray.Length < 3)
+                {
+                    // iCutDigits is set anew for every rule, so one rule's value never carries
+                    // over.
+                    iCutDigits = config.ContactLookupCutDigits.Value;
+                }
+                else
+                {
+                    iCutDigits = Convert.ToInt32(strRegexArray[2]);
+                }
+
+                if (strRegexArray.Length > 3)
+                {
+                    strRegExReplace = strRegexArray[3];
+                }
+
+
+                // if datasource-pattern matches
+                // build lookup class and search
+                Regex regex = new Regex(strRegEx);
+                // Non-matching rules are skipped; matching rules that find nothing fall
+                // through to the next one.
+                if (regex.IsMatch(strSearchString))
+                {
+                    // Create object
+                    switch (dsContactLookupSource)
+                    {
+                        case ContactLookup.DatasourceType.TelSearchCH:
+                            cl = new ContactLookupWeb(config.ContactLookupTelsearchAPIKey.Value);
+                            break;
+                        case ContactLookup.DatasourceType.KlicktelDE:
+                            cl = new ContactLookupKlicktel(config.ContactLookupKlicktelAPIKey.Value);
+                            break;
+                        case ContactLookup.DatasourceType.LDAP:
+                            cl = new ContactLookupLDAP(config.ContactLookupLDAPServer.Value, config.ContactLookupLDAPServerPort.Value, config.ContactLookupLDAPBaseDN.Value, config.ContactLookupLDAPUser.Value, config.ContactLookupLDAPPassword.Value, config.ContactLookupLDAPFilter.Value);
+                            break;
+                        case ContactLookup.DatasourceType.TwixTel:
+                            cl = new ContactLookupTwixtel(config.ContactLookupTwixTelPath.Value);
+                            break;
+                    }
+                    // The number is rewritten by the rule before searching, for example a
+                    // replace of "0$1" on a matched group.
+                    string strSearchStringPattern = regex.Replace(strSearchString, strRegExReplace);
+                    // cl stays null for a source value outside the switch; the resulting
+                    // exception is logged and the "no address" text is shown.
+                    objAddress = cl.Search(strSearchStringPattern, iCutDigits);
+                    if (objAddress.IsFound) break;
+                }
+            }
+
+            return objAddress;
+        }
     };
 
     internal class ContactLookupTwixtel : ContactLookup
@@ -177,6 +266,7 @@ namespace RalbeTo
 
                 // Quality is the number of digits removed; if nothing was found it ends at
                 // cutDigits + 1.
+                objAddress.IsFound = intSearchResultCount > 0;
                 objAddress.Quality = i;
                 objAddress.DataSource = "TwixTel";
                 // Fields come from fixed entry positions, for example 11 and 12 for the street;

@@ -4,7 +4,10 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows;
+using System.Threading.Tasks;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using Hardcodet.Wpf.TaskbarNotification;
 using System.Windows.Input;
 using RalbeTo.Hotkey;
 using Microsoft.Lync.Model;
@@ -391,6 +394,11 @@ namespace RalbeTo
 
                 CallHistoryItem objHistoryItem = new CallHistoryItem(strCallerID, objReaction, null, bolDelegated, bolForwarded, strReferredBy);
                 Dispatcher.BeginInvoke(new Action(() => objCallHistory.Items.Add(objHistoryItem)));
+
+                if (config.EnableContactLookup.Value)
+                {
+                    Task.Factory.StartNew(() => LookupCaller(strCallerID, objHistoryItem));
+                }
             }
             catch (Exception ex)
             {
@@ -447,6 +455,100 @@ namespace RalbeTo
             }
             Logger.Log("Incoming call: " + objReaction.ToString() + " " + strTarget);
             return objReaction;
+        }
+
+        /// <summary>
+        /// Looks a caller's number up (the user's Lync contacts first when SearchKnownContact is
+        /// set, then the lookup rules) and shows who is calling. A sip: caller is not looked up in
+        /// directories.
+        /// </summary>
+        private void LookupCaller(string strCallerID, CallHistoryItem objHistoryItem)
+        {
+            try
+            {
+                Address objAddress = new Address();
+                if (!strCallerID.StartsWith("sip:", StringComparison.OrdinalIgnoreCase))
+                {
+                    string strNumber = Regex.Replace(strCallerID, "^tel:", string.Empty, RegexOptions.IgnoreCase);
+                    if (config.ContactLookupSearchKnownContact.Value)
+                    {
+                        objAddress = SearchKnownContact(strNumber);
+                    }
+                    if (!objAddress.IsFound)
+                    {
+                        objAddress = ContactLookup.Search(config, strNumber);
+                    }
+                }
+                if (objAddress.IsFound)
+                {
+                    objHistoryItem.CallerAddress = objAddress;
+                }
+                Dispatcher.BeginInvoke(new Action(() => ShowCaller(strCallerID, objAddress)));
+            }
+            catch (Exception ex)
+            {
+                Logger.Log("LookupCaller: " + ex.ToString());
+            }
+        }
+
+        /// <summary>
+        /// The first of the user's Lync contacts that the number finds, by its display name.
+        /// </summary>
+        private Address SearchKnownContact(string strNumber)
+        {
+            Address objAddress = new Address();
+            try
+            {
+                ContactManager objContactManager = objLyncClient.ContactManager;
+                SearchResults objResults = objContactManager.EndSearch(objContactManager.BeginSearch(strNumber, null, null));
+                if (objResults.Contacts.Count > 0)
+                {
+                    objAddress.Name = Convert.ToString(objResults.Contacts[0].GetContactInformation(ContactInformationType.DisplayName));
+                    objAddress.IsFound = true;
+                    objAddress.DataSource = "Lync";
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Log("SearchKnownContact: " + ex.ToString());
+            }
+            return objAddress;
+        }
+
+        /// <summary>
+        /// Shows a found address in a tray balloon, and copies the caller ID's digits to the
+        /// clipboard when ContactLookupCopyToClipboard is set.
+        /// </summary>
+        private void ShowCaller(string strCallerID, Address objAddress)
+        {
+            try
+            {
+                if (config.ContactLookupCopyToClipboard.Value)
+                {
+                    Clipboard.SetText(Regex.Replace(strCallerID, @"\D", string.Empty));
+                }
+                if (!objAddress.IsFound) return;
+
+                string strText = HotkeyDialForm.AddressText(objAddress);
+                if (config.CustomBalloon.Value)
+                {
+                    CustomBalloon objBalloon = new CustomBalloon();
+                    objBalloon.BalloonTitle = strCallerID;
+                    objBalloon.BalloonText = strText;
+                    objBalloon.BalloonIcon = Properties.Resources.Connected;
+                    tbIcon.ShowCustomBalloon(objBalloon, PopupAnimation.Slide, config.CustomBalloonDisplayTime.Value);
+                    tbIcon.CustomBalloon.HorizontalOffset += config.CustomBalloonOffsetX.Value;
+                    tbIcon.CustomBalloon.VerticalOffset += config.CustomBalloonOffsetY.Value;
+                }
+                else
+                {
+                    tbIcon.ShowBalloonTip(strCallerID, strText, BalloonIcon.Info);
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Log("ShowCaller: " + ex.ToString());
+            }
         }
 
         private void SendInstantMessage(string strUri, string strMessage)

@@ -136,6 +136,29 @@ namespace Microsoft.Lync.Model
             }
             return new Contact(contactUri);
         }
+
+        /// <summary>
+        /// Searches the user's contacts; a client that is not signed in has none.
+        /// </summary>
+        public IAsyncResult BeginSearch(string searchString, AsyncCallback contactsAndGroupsCallback, object state)
+        {
+            return CompletedAsyncResult.Complete(contactsAndGroupsCallback, state);
+        }
+
+        public SearchResults EndSearch(IAsyncResult asyncResult)
+        {
+            return new SearchResults(new List<Contact>());
+        }
+    }
+
+    public class SearchResults
+    {
+        internal SearchResults(IList<Contact> contacts)
+        {
+            Contacts = contacts;
+        }
+
+        public IList<Contact> Contacts { get; private set; }
     }
 
     /// <summary>
