@@ -296,14 +296,20 @@ namespace RalbeTo
         }
 
         /// <summary>
+        /// True for a call that rang here, until it is disconnected.
+        /// </summary>
+        private bool IsIncoming(Conversation objConversation)
+        {
+            lock (lstIncomingCalls) return lstIncomingCalls.Contains(objConversation);
+        }
+
+        /// <summary>
         /// The inviting participant's URI for an incoming call, else the first other participant's.
         /// </summary>
         private string OtherPartyUri(Conversation objConversation)
         {
             object objInviter;
-            bool bolIncoming;
-            lock (lstIncomingCalls) bolIncoming = lstIncomingCalls.Contains(objConversation);
-            if (bolIncoming && objConversation.Properties.TryGetValue(ConversationProperty.Inviter, out objInviter) && objInviter is Contact)
+            if (IsIncoming(objConversation) && objConversation.Properties.TryGetValue(ConversationProperty.Inviter, out objInviter) && objInviter is Contact)
             {
                 return ((Contact)objInviter).Uri;
             }
@@ -321,8 +327,7 @@ namespace RalbeTo
             {
                 if (!config.EnableRunCmd.Value) return;
 
-                bool bolIncoming;
-                lock (lstIncomingCalls) bolIncoming = lstIncomingCalls.Contains(objConversation);
+                bool bolIncoming = IsIncoming(objConversation);
                 RunCmdItem.RunCmdEvent objEvent;
                 switch (objNewState)
                 {
