@@ -4,6 +4,15 @@ using Xunit;
 
 namespace RalbeTo.Tests
 {
+    /// <summary>
+    /// Runs the pipe hand-over after the parallel test classes, so their load cannot keep the listener from starting in time.
+    /// </summary>
+    [CollectionDefinition("SingleInstance", DisableParallelization = true)]
+    public class SingleInstanceCollection
+    {
+    }
+
+    [Collection("SingleInstance")]
     public class SingleInstanceTests
     {
         [Fact]
