@@ -192,7 +192,7 @@ namespace RalbeTo
 
                 // The numbers are ModalityDisconnectReason values cast to int. They must match
                 // that enum, because they are cast back when saving. A stored value outside 0, 4,
-                // 5 and 6 leaves the combo with no selection.
+                // 5 and 6 leaves the combo with no selection, and saving then keeps that value.
                 List<ComboBoxPairs> TList = new List<ComboBoxPairs>();
 
                 TList.Add(new ComboBoxPairs((FindResource("cfgBusyRejectModeNone")).ToString(), 0));
@@ -275,9 +275,10 @@ namespace RalbeTo
                             (cbHotkeyDialerWindows.IsChecked == true ? (UInt32)8 : 0));
                 config.HotKeyDialKey.Value = pHotkeyDialerKey;
 
-                config.BusyDisconnectReason.Value = (ModalityDisconnectReason)((ComboBoxPairs)cmbBusyRejectMode.SelectedItem)._Value;
-                config.BusyDisconnectReasonDelegated.Value = (ModalityDisconnectReason)((ComboBoxPairs)cmbBusyRejectModeDelegate.SelectedItem)._Value;
-                config.BusyDisconnectReasonForwarded.Value = (ModalityDisconnectReason)((ComboBoxPairs)cmbBusyRejectModeForward.SelectedItem)._Value;
+                // A combo with no selection (a stored reason that is not listed) keeps the stored reason.
+                if (cmbBusyRejectMode.SelectedItem != null) { config.BusyDisconnectReason.Value = (ModalityDisconnectReason)((ComboBoxPairs)cmbBusyRejectMode.SelectedItem)._Value; }
+                if (cmbBusyRejectModeDelegate.SelectedItem != null) { config.BusyDisconnectReasonDelegated.Value = (ModalityDisconnectReason)((ComboBoxPairs)cmbBusyRejectModeDelegate.SelectedItem)._Value; }
+                if (cmbBusyRejectModeForward.SelectedItem != null) { config.BusyDisconnectReasonForwarded.Value = (ModalityDisconnectReason)((ComboBoxPairs)cmbBusyRejectModeForward.SelectedItem)._Value; }
                 config.BusyIMAnswer.Value = tbBusyIMAnswer.Text;
 
                 config.EnableRunCmd.Value = (bool)cbEnableRunCmd.IsChecked;
