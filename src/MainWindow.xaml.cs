@@ -634,10 +634,10 @@ namespace RalbeTo
         {
             try
             {
-                // Call back casts Owner to MainWindow to dial.
+                // Call back casts Owner to MainWindow to dial; OK sets DialogResult, so it opens as a dialog.
                 CallHistoryForm win = new CallHistoryForm(objCallHistory.Items);
                 win.Owner = this;
-                win.Show();
+                win.ShowDialog();
             }
             catch (Exception ex)
             {
