@@ -257,6 +257,8 @@ namespace RalbeTo
 
                             strResultSetEntries[ii] = strResult.Trim();
                         }
+                        // Found only once the entries have been read.
+                        objAddress.IsFound = true;
                         break;
                     }
                 }
@@ -266,7 +268,6 @@ namespace RalbeTo
 
                 // Quality is the number of digits removed; if nothing was found it ends at
                 // cutDigits + 1.
-                objAddress.IsFound = intSearchResultCount > 0;
                 objAddress.Quality = i;
                 objAddress.DataSource = "TwixTel";
                 // Fields come from fixed entry positions, for example 11 and 12 for the street;
