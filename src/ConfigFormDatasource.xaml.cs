@@ -38,48 +38,16 @@ namespace RalbeTo
 
             try {
                 int iOrder = 0;
-                int iCutDigits = 0;
 
                 foreach (var ContactLookupPattern in config.ContactLookupPatterns.Value)
                 {
                     // Orders run 10, 20, 30 so a user can slot a row in between, for example 15.
                     iOrder = iOrder  + 10;
-                    // Splits on colons outside double quotes, so a quoted regex may contain
-                    // colons.
-                    string[] strRegexArray = Regex.Split(ContactLookupPattern, @"\:(?=(?:[^\""]*\""[^\""]*\"")*[^\""]*$)");
-
-                    for (int i = 0; i <= strRegexArray.Length - 1; i++)
-                    {
-                        // A quoted part loses its first and last character; an empty part throws
-                        // here and the catch returns the rows parsed so far.
-                        if (strRegexArray[i].Substring(0, 1) == "\"")
-                        {
-                            strRegexArray[i] = strRegexArray[i].Substring(1, strRegexArray[i].Length - 2);
-                        }
-                    }
-
-                    // Create ContactLookupSource-Types
-                    ContactLookup.DatasourceType dsContactLookupSource = (ContactLookup.DatasourceType)Convert.ToInt32(strRegexArray[0]);
-                    string strRegEx = strRegexArray[1];
-                    string strRegExReplace = "$0";
-
-                    // Cut off
-                    if (strRegexArray.Length < 3)
-                    {
-                        // A pattern without a third part uses the global cut-digits setting.
-                        iCutDigits = config.ContactLookupCutDigits.Value;
-                    }
-                    else
-                    {
-                        iCutDigits = Convert.ToInt32(strRegexArray[2]);
-                    }
-
-                    if (strRegexArray.Length > 3)
-                    {
-                        strRegExReplace = strRegexArray[3];
-                    }
-
-                    contactLookupSources.Add(new ContactLookupSource { Order = iOrder, RegExp = strRegEx, Replace = strRegExReplace, Source=dsContactLookupSource, CutDigits = iCutDigits });
+                    // A pattern that cannot be parsed throws, and the catch returns the rows parsed
+                    // so far.
+                    ContactLookupSource objSource = ContactLookupSource.Parse(ContactLookupPattern, config);
+                    objSource.Order = iOrder;
+                    contactLookupSources.Add(objSource);
                 }
             }
             catch (Exception ex) {

@@ -49,7 +49,6 @@ namespace RalbeTo
             Address objAddress = new Address(); // Save data here
             ContactLookup cl = null;            // Lookup object
             string strSearchString = strNumber; // Prepared SearchString
-            int iCutDigits = 0;
 
             // Run through the regex definitions
             strSearchString = strSearchString.Replace(" ", "");
@@ -59,48 +58,17 @@ namespace RalbeTo
                 // Configuration's default list ends with a null entry.
                 if (ContactLookupPattern == null) continue;
 
-                // Same pattern format and parsing as the datasource config dialog.
-                string[] strRegexArray = Regex.Split(ContactLookupPattern, @"\:(?=(?:[^\""]*\""[^\""]*\"")*[^\""]*$)");
-                for (int i = 0; i <= strRegexArray.Length - 1; i++)
-                {
-                    if (strRegexArray[i].Substring(0, 1) == "\"")
-                    {
-                        strRegexArray[i] = strRegexArray[i].Substring(1, strRegexArray[i].Length - 2);
-                    }
-                }
-
-                // Create ContactLookupSource-Types
-                ContactLookup.DatasourceType dsContactLookupSource = (ContactLookup.DatasourceType)Convert.ToInt32(strRegexArray[0]);
-                string strRegEx = strRegexArray[1];
-                string strRegExReplace = "$0";
-
-                // Cut off
-                if (strRegexArray.Length < 3)
-                {
-                    // iCutDigits is set anew for every rule, so one rule's value never carries
-                    // over.
-                    iCutDigits = config.ContactLookupCutDigits.Value;
-                }
-                else
-                {
-                    iCutDigits = Convert.ToInt32(strRegexArray[2]);
-                }
-
-                if (strRegexArray.Length > 3)
-                {
-                    strRegExReplace = strRegexArray[3];
-                }
-
+                ContactLookupSource objSource = ContactLookupSource.Parse(ContactLookupPattern, config);
 
                 // if datasource-pattern matches
                 // build lookup class and search
-                Regex regex = new Regex(strRegEx);
+                Regex regex = new Regex(objSource.RegExp);
                 // Non-matching rules are skipped; matching rules that find nothing fall
                 // through to the next one.
                 if (regex.IsMatch(strSearchString))
                 {
                     // Create object
-                    switch (dsContactLookupSource)
+                    switch (objSource.Source)
                     {
                         case ContactLookup.DatasourceType.TelSearchCH:
                             cl = new ContactLookupWeb(config.ContactLookupTelsearchAPIKey.Value);
@@ -117,10 +85,10 @@ namespace RalbeTo
                     }
                     // The number is rewritten by the rule before searching, for example a
                     // replace of "0$1" on a matched group.
-                    string strSearchStringPattern = regex.Replace(strSearchString, strRegExReplace);
+                    string strSearchStringPattern = regex.Replace(strSearchString, objSource.Replace);
                     // cl stays null for a source value outside the switch; the resulting
                     // exception is logged and the "no address" text is shown.
-                    objAddress = cl.Search(strSearchStringPattern, iCutDigits);
+                    objAddress = cl.Search(strSearchStringPattern, objSource.CutDigits);
                     if (objAddress.IsFound) break;
                 }
             }

@@ -1,3 +1,5 @@
+using System;
+using System.Text.RegularExpressions;
 using System.Windows;
 
 using System.DirectoryServices;
@@ -31,6 +33,46 @@ namespace RalbeTo
         }
         public ContactLookup.DatasourceType Source { get; set; }
         public int CutDigits { get; set; }
+
+        /// <summary>
+        /// Parses one pattern string "source:regex[:cutDigits[:replace]]"; without a third part the
+        /// global cut-digits setting is used. Shared by the lookup and the datasource dialog.
+        /// </summary>
+        public static ContactLookupSource Parse(string strPattern, Configuration config)
+        {
+            // Splits on colons outside double quotes, so a quoted regex may contain colons.
+            string[] strRegexArray = Regex.Split(strPattern, @"\:(?=(?:[^\""]*\""[^\""]*\"")*[^\""]*$)");
+
+            for (int i = 0; i <= strRegexArray.Length - 1; i++)
+            {
+                // A quoted part loses its first and last character; an empty part throws here.
+                if (strRegexArray[i].Substring(0, 1) == "\"")
+                {
+                    strRegexArray[i] = strRegexArray[i].Substring(1, strRegexArray[i].Length - 2);
+                }
+            }
+
+            ContactLookupSource objSource = new ContactLookupSource();
+            objSource.Source = (ContactLookup.DatasourceType)Convert.ToInt32(strRegexArray[0]);
+            objSource.RegExp = strRegexArray[1];
+
+            // Cut off
+            if (strRegexArray.Length < 3)
+            {
+                objSource.CutDigits = config.ContactLookupCutDigits.Value;
+            }
+            else
+            {
+                objSource.CutDigits = Convert.ToInt32(strRegexArray[2]);
+            }
+
+            if (strRegexArray.Length > 3)
+            {
+                objSource.Replace = strRegexArray[3];
+            }
+
+            return objSource;
+        }
     }
 
     public class ContactLookupSourceEnum

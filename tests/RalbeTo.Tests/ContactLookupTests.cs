@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using DirectoryService;
+using Microsoft.Win32;
 using Xunit;
 
 namespace RalbeTo.Tests
@@ -83,6 +84,40 @@ namespace RalbeTo.Tests
         public void TwixTelFindsExactCutAndMiss()
         {
             DirectoryAssert.FindsExactCutAndMiss(new ContactLookupTwixtel(DirectoryAssert.DataFolder), "TwixTel");
+        }
+    }
+
+    /// <summary>
+    /// The configured rules as lookups run them, through TwixTel's stand-in.
+    /// </summary>
+    public class ContactLookupRuleTests : IDisposable
+    {
+        private readonly Configuration config = new Configuration();
+
+        public void Dispose()
+        {
+            using (RegistryKey objKey = Registry.CurrentUser.OpenSubKey(config.ContactLookupPatterns.RegistryBaseHKCU.Substring("HKEY_CURRENT_USER\\".Length), true))
+            {
+                objKey.DeleteValue("ContactLookupPatterns", false);
+                objKey.DeleteValue("ContactLookupTwixTelPath", false);
+            }
+        }
+
+        [Fact]
+        public void MatchingRuleRewritesTheNumberAndCutsByItsOwnOrTheGlobalDigits()
+        {
+            config.ContactLookupTwixTelPath.Value = DirectoryAssert.DataFolder;
+            config.ContactLookupPatterns.Value = new[] { "1:^\\+49", "4:\"^0(\\d+)$\":0:\"+41$1\"", "4:^\\+41" };
+
+            Address objRewritten = ContactLookup.Search(config, "044 123 45 67");
+            Assert.True(objRewritten.IsFound);
+            Assert.Equal("+41441234567", objRewritten.SearchString);
+
+            Address objCut = ContactLookup.Search(config, "+41441234599");
+            Assert.True(objCut.IsFound);
+            Assert.Equal(2, objCut.Quality);
+
+            Assert.False(ContactLookup.Search(config, "+41229999999").IsFound);
         }
     }
 
