@@ -107,7 +107,9 @@ namespace RalbeTo
     {
       try
       {
+        // A property without parameters, such as this class's own export writes, reads "N:".
         int pos = vCard.IndexOf("N;");
+        if (pos < 0) pos = vCard.IndexOf("\nN:");
         pos = vCard.IndexOf(":", pos);
         string strWork = vCard.Substring(pos + 1, vCard.IndexOf("\r\n", pos) - (pos + 1));
         var splitValues = strWork.Trim().Split(new Char[] { ';' });
@@ -116,6 +118,7 @@ namespace RalbeTo
         IsFound = true;
 
         pos = vCard.IndexOf("ADR;");
+        if (pos < 0) pos = vCard.IndexOf("ADR:");
         pos = vCard.IndexOf(":", pos);
         strWork = vCard.Substring(pos + 1, vCard.IndexOf("\r\n", pos) - (pos + 1));
         splitValues = strWork.Trim().Split(new Char[] { ';' });
@@ -124,6 +127,7 @@ namespace RalbeTo
         ZIP = splitValues[5];
 
         pos = vCard.IndexOf("ORG;");
+        if (pos < 0) pos = vCard.IndexOf("ORG:");
         pos = vCard.IndexOf(":", pos);
         Organisation = vCard.Substring(pos + 1, vCard.IndexOf("\r\n", pos) - (pos + 1)).Trim();
       }

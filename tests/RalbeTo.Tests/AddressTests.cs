@@ -8,7 +8,7 @@ namespace RalbeTo.Tests
     public class AddressTests
     {
         [Fact]
-        public void VCardExportWritesNameAddressAndNumbers()
+        public void VCardExportWritesNameAddressAndNumbersAndReadsThemBack()
         {
             Address objAddress = new Address("Muster", "Bahnhofstrasse 1", "8001", "Zürich")
             {
@@ -28,6 +28,13 @@ namespace RalbeTo.Tests
                 Assert.Contains("ORG:Muster AG", strVCard);
                 Assert.Contains("TEL;HOME;VOICE:+41441234567", strVCard);
                 Assert.Contains("TEL;CELL;VOICE:+41791234567", strVCard);
+
+                // AppendLine ends lines with CRLF on Windows, as vCard does; Mono writes LF.
+                Address objRead = new Address(strVCard.Replace("\r\n", "\n").Replace("\n", "\r\n"));
+                Assert.Equal("Hans Muster", objRead.Fullname);
+                Assert.Equal("Bahnhofstrasse 1", objRead.Adresse);
+                Assert.Equal("8001", objRead.ZIP);
+                Assert.Equal("Muster AG", objRead.Organisation);
             }
             finally
             {
