@@ -216,7 +216,8 @@ namespace RalbeTo
                         for (int ii = 1; ii <= intResultSetEntryCount; ii++)
                         {
                             // The buffer is refilled with 255 spaces each pass because the call
-                            // may shrink bufferChars.
+                            // shrinks bufferChars to the entry's length.
+                            bufferChars = 255;
                             strBuffer = "".PadLeft(bufferChars);
                             bolResult = TwixGetMainEntry(ii, ref strBuffer, ref bufferChars);
 

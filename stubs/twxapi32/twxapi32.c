@@ -117,7 +117,8 @@ int TwixGetSearchResult(int id)
     return 1;
 }
 
-/* Copies field id of the selected result into the caller's buffer of *length characters. */
+/* Copies field id of the selected result into the caller's buffer of *length characters and
+ * sets *length to the characters copied. */
 int TwixGetMainEntry(int id, char **buffer, int *length)
 {
     const char *value = "";
@@ -140,5 +141,6 @@ int TwixGetMainEntry(int id, char **buffer, int *length)
     if ((size_t)*length < capacity)
         capacity = (size_t)*length;
     snprintf(*buffer, capacity + 1, "%s", value);
+    *length = (int)strlen(*buffer);
     return 1;
 }
