@@ -189,9 +189,8 @@ namespace RalbeTo
                 Logger.Log("Connection to TwixTel " + pPath + ": " + bolResult.ToString());
 
                 // With cutDigits 3 and "0441234567" this tries "0441234567", "044123456",
-                // "04412345", "0441234"; a number shorter than cutDigits throws in Substring and
-                // is caught below.
-                for (i = 0; i <= cutDigits; i++)
+                // "04412345", "0441234"; at least one digit is always kept.
+                for (i = 0; i <= cutDigits && i < strTelNumber.Length; i++)
                 {
                     strSearchTelephoneNumber = strTelNumber.Substring(0, strTelNumber.Length - i);
 
@@ -236,7 +235,7 @@ namespace RalbeTo
                 bolResult = TwixUnInitializeEngine();
 
                 // Quality is the number of digits removed; if nothing was found it ends at
-                // cutDigits + 1.
+                // cutDigits + 1, or at the number's length if that is smaller.
                 objAddress.Quality = i;
                 objAddress.DataSource = "TwixTel";
                 // Fields come from fixed entry positions, for example 11 and 12 for the street;
