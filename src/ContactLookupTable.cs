@@ -45,8 +45,8 @@ namespace RalbeTo
 
             for (int i = 0; i <= strRegexArray.Length - 1; i++)
             {
-                // A quoted part loses its first and last character; an empty part throws here.
-                if (strRegexArray[i].Substring(0, 1) == "\"")
+                // A quoted part loses its first and last character; an empty part stays empty.
+                if (strRegexArray[i].StartsWith("\""))
                 {
                     strRegexArray[i] = strRegexArray[i].Substring(1, strRegexArray[i].Length - 2);
                 }

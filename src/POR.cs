@@ -30,8 +30,7 @@ namespace RalbeTo
                         string[] items = Regex.Split(config, @"\:(?=(?:[^\""]*\""[^\""]*\"")*[^\""]*$)");
                         for (int i = 0; i <= items.Length - 1; i++)
                         {
-                            // An empty field throws here, which drops the whole entry.
-                            if (items[i].Substring(0, 1) == "\"")
+                            if (items[i].StartsWith("\""))
                             {
                                 // Removes the first and last characters, which are assumed to be
                                 // the enclosing quotes.

@@ -26,7 +26,7 @@ namespace RalbeTo
 
                         for (int i = 0; i <= RunCmdItemArray.Length - 1; i++)
                         {
-                            if (RunCmdItemArray[i].Substring(0, 1) == "\"")
+                            if (RunCmdItemArray[i].StartsWith("\""))
                             {
                                 RunCmdItemArray[i] = RunCmdItemArray[i].Substring(1, RunCmdItemArray[i].Length - 2);
                             }

@@ -93,10 +93,9 @@ namespace RalbeTo
                     string[] Fields = Regex.Split(porItem, @"\:(?=(?:[^\""]*\""[^\""]*\"")*[^\""]*$)");
                     for (int i = 0; i <= Fields.Length - 1; i++)
                     {
-                        // Strips one surrounding quote pair from quoted fields. An empty field
-                        // makes Substring throw, and the catch below then returns only the rows
-                        // parsed so far.
-                        if (Fields[i].Substring(0, 1) == "\"")
+                        // Strips one surrounding quote pair from quoted fields; an empty field
+                        // stays empty.
+                        if (Fields[i].StartsWith("\""))
                         {
                             Fields[i] = Fields[i].Substring(1, Fields[i].Length - 2);
                         }

@@ -73,7 +73,7 @@ namespace RalbeTo
                     {
                         // A field is unquoted only if its first character is a quote, and then
                         // both ends are dropped, e.g. "\"abc\"" becomes "abc".
-                        if (row[i].Substring(0, 1) == "\"") row[i] = row[i].Substring(1, row[i].Length - 2);
+                        if (row[i].StartsWith("\"")) row[i] = row[i].Substring(1, row[i].Length - 2);
                     }
 
                     strMatchValue = row[0];

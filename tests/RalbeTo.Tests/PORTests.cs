@@ -20,6 +20,14 @@ namespace RalbeTo.Tests
         }
 
         [Fact]
+        public void RuleWithAnEmptyUnquotedValueIsRead()
+        {
+            POR objPOR = new POR(new[] { @"6500:""^tel:\+4144"":2:" });
+
+            Assert.Equal(BusyBehaviorType.VoiceMail, objPOR.Match("tel:+41441234567", POR.PORItem.PORAvailability.Busy).ReactionType);
+        }
+
+        [Fact]
         public void OtherAvailabilityOrOtherCallerFindsNoRule()
         {
             POR objPOR = new POR(new[] { @"6500:""^tel:\+4144"":1:""""" });

@@ -54,6 +54,15 @@ namespace RalbeTo.Tests
         }
 
         [Fact]
+        public void ItemWithAnEmptyUnquotedFieldRuns()
+        {
+            RunCmd objRunCmd = new RunCmd(new[] { TouchItem(string.Empty).Replace(@"""contact""", string.Empty) });
+
+            Assert.True(objRunCmd.Execute("tel:+41441234567", RunCmdItem.RunCmdEvent.CallingIn));
+            Assert.True(WaitForFile(Path.Combine(strFolder, "41441234567.txt")));
+        }
+
+        [Fact]
         public void FiveFieldItemCountsAsCallingIn()
         {
             RunCmd objRunCmd = new RunCmd(new[] { TouchItem(string.Empty) });
