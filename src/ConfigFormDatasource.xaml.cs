@@ -43,11 +43,15 @@ namespace RalbeTo
                 {
                     // Orders run 10, 20, 30 so a user can slot a row in between, for example 15.
                     iOrder = iOrder  + 10;
-                    // A pattern that cannot be parsed throws, and the catch returns the rows parsed
-                    // so far.
-                    ContactLookupSource objSource = ContactLookupSource.Parse(ContactLookupPattern, config);
-                    objSource.Order = iOrder;
-                    contactLookupSources.Add(objSource);
+                    // A pattern that cannot be parsed is logged and skipped; the later ones load.
+                    try {
+                        ContactLookupSource objSource = ContactLookupSource.Parse(ContactLookupPattern, config);
+                        objSource.Order = iOrder;
+                        contactLookupSources.Add(objSource);
+                    }
+                    catch (Exception ex) {
+                        Logger.Log("Config Datasource: " + ex.ToString());
+                    }
                 }
             }
             catch (Exception ex) {

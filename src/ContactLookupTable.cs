@@ -35,8 +35,9 @@ namespace RalbeTo
         public int CutDigits { get; set; }
 
         /// <summary>
-        /// Parses one pattern string "source:regex[:cutDigits[:replace]]"; without a third part the
-        /// global cut-digits setting is used. Shared by the lookup and the datasource dialog.
+        /// Parses one pattern string "source:regex[:cutDigits[:replace]]"; without a third part, or
+        /// with an empty one, the global cut-digits setting is used. Shared by the lookup and the
+        /// datasource dialog.
         /// </summary>
         public static ContactLookupSource Parse(string strPattern, Configuration config)
         {
@@ -57,7 +58,7 @@ namespace RalbeTo
             objSource.RegExp = strRegexArray[1];
 
             // Cut off
-            if (strRegexArray.Length < 3)
+            if (strRegexArray.Length < 3 || strRegexArray[2].Length == 0)
             {
                 objSource.CutDigits = config.ContactLookupCutDigits.Value;
             }

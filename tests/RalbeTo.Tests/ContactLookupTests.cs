@@ -119,6 +119,17 @@ namespace RalbeTo.Tests
 
             Assert.False(ContactLookup.Search(config, "+41229999999").IsFound);
         }
+
+        [Fact]
+        public void RuleWithATrailingSeparatorCutsByTheGlobalDigits()
+        {
+            config.ContactLookupTwixTelPath.Value = DirectoryAssert.DataFolder;
+            config.ContactLookupPatterns.Value = new[] { "4:^\\+41:" };
+
+            Address objCut = ContactLookup.Search(config, "+41441234599");
+            Assert.True(objCut.IsFound);
+            Assert.Equal(2, objCut.Quality);
+        }
     }
 
     /// <summary>
