@@ -87,35 +87,43 @@ namespace RalbeTo
                     // by typing an order such as 15.
                     order = order + 10;
 
-                    // Splits on colons outside double quotes, because the lookahead demands an
-                    // even number of quotes up to the end. Example: 3:"a:b":1:"x" gives 3, "a:b",
-                    // 1 and "x".
-                    string[] Fields = Regex.Split(porItem, @"\:(?=(?:[^\""]*\""[^\""]*\"")*[^\""]*$)");
-                    for (int i = 0; i <= Fields.Length - 1; i++)
+                    try
                     {
-                        // Strips one surrounding quote pair from quoted fields; an empty field
-                        // stays empty.
-                        if (Fields[i].StartsWith("\""))
+                        // Splits on colons outside double quotes, because the lookahead demands an
+                        // even number of quotes up to the end. Example: 3:"a:b":1:"x" gives 3, "a:b",
+                        // 1 and "x".
+                        string[] Fields = Regex.Split(porItem, @"\:(?=(?:[^\""]*\""[^\""]*\"")*[^\""]*$)");
+                        for (int i = 0; i <= Fields.Length - 1; i++)
                         {
-                            Fields[i] = Fields[i].Substring(1, Fields[i].Length - 2);
+                            // Strips one surrounding quote pair from quoted fields; an empty field
+                            // stays empty.
+                            if (Fields[i].StartsWith("\""))
+                            {
+                                Fields[i] = Fields[i].Substring(1, Fields[i].Length - 2);
+                            }
                         }
+
+                        // Fields are availability, match pattern, reaction and value, in that order.
+                        // Fewer than four fields, or a field that is not a number, throws; that rule
+                        // is logged and skipped, and the later ones still load.
+                        POR.PORItem.PORAvailability Availability = (POR.PORItem.PORAvailability)Convert.ToInt32(Fields[0]);
+                        string MatchExp = Fields[1];
+                        BusyBehaviorType ReactionType = (BusyBehaviorType)Convert.ToInt32(Fields[2]);
+                        string Value = Fields[3];
+                        PORItems.Add(new PORItemDataGrid()
+                        {
+                            Order = order,
+                            Availability = Availability,
+                            MatchExp = MatchExp,
+                            ReactionType = ReactionType,
+                            Value = Value
+                        });
+
                     }
-
-                    // Fields are availability, match pattern, reaction and value, in that order.
-                    // Fewer than four fields throws and ends loading the same way.
-                    POR.PORItem.PORAvailability Availability = (POR.PORItem.PORAvailability)Convert.ToInt32(Fields[0]);
-                    string MatchExp = Fields[1];
-                    BusyBehaviorType ReactionType = (BusyBehaviorType)Convert.ToInt32(Fields[2]);
-                    string Value = Fields[3];
-                    PORItems.Add(new PORItemDataGrid()
+                    catch (Exception ex)
                     {
-                        Order = order,
-                        Availability = Availability,
-                        MatchExp = MatchExp,
-                        ReactionType = ReactionType,
-                        Value = Value
-                    });
-
+                        Logger.Log("Config POR: " + ex.ToString());
+                    }
                 }
             }
             catch (Exception ex)
