@@ -45,7 +45,7 @@ namespace RalbeTo
 
         /// <summary>
         /// Parses each stored rule string into a grid row. If an entry fails to parse, the error is
-        /// logged and the rows parsed up to that point are returned.
+        /// logged and that entry is skipped; the later ones still load.
         /// </summary>
         private List<RunCmdItemDataGrid> LoadRunCmdItems()
         {
@@ -65,38 +65,42 @@ namespace RalbeTo
                     // 15. Order is not stored; it is renumbered on every load.
                     rowOrder += 10;
 
-                    // Split string with respect to double quotes
-                    row = Regex.Split(strItem, "\\:(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)");
-
-                    // Remove outer quotes
-                    for (int i = 0; i <= row.Length - 1; i++)
+                    try
                     {
-                        // A field is unquoted only if its first character is a quote, and then
-                        // both ends are dropped, e.g. "\"abc\"" becomes "abc".
-                        if (row[i].StartsWith("\"")) row[i] = row[i].Substring(1, row[i].Length - 2);
-                    }
+                        // Split string with respect to double quotes
+                        row = Regex.Split(strItem, "\\:(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)");
 
-                    strMatchValue = row[0];
-                    strMatchExp = row[1];
-                    strCommand = row[2];
-                    strArgument = row[3];
-                    // The type is stored as the enum's integer value.
-                    intType = (RunCmdItem.RunCmdType)Convert.ToInt32(row[4]);
-                    // A five-field entry has no event field and is treated as Calling In.
-                    intEvent = RunCmdItem.RunCmdEvent.CallingIn;
-
-                    if (row.Length == 6) intEvent = (RunCmdItem.RunCmdEvent)Convert.ToInt32(row[5]);
-
-                    result.Add(new RunCmdItemDataGrid
+                        // Remove outer quotes
+                        for (int i = 0; i <= row.Length - 1; i++)
                         {
-                            Order = rowOrder,
-                            MatchValue = strMatchValue,
-                            MatchExp = strMatchExp,
-                            CmdLine = strCommand,
-                            CmdArg = strArgument,
-                            CmdType = intType,
-                            CmdEvent = intEvent
-                        });
+                            // A field is unquoted only if its first character is a quote, and then
+                            // both ends are dropped, e.g. "\"abc\"" becomes "abc".
+                            if (row[i].StartsWith("\"")) row[i] = row[i].Substring(1, row[i].Length - 2);
+                        }
+
+                        strMatchValue = row[0];
+                        strMatchExp = row[1];
+                        strCommand = row[2];
+                        strArgument = row[3];
+                        // The type is stored as the enum's integer value.
+                        intType = (RunCmdItem.RunCmdType)Convert.ToInt32(row[4]);
+                        // A five-field entry has no event field and is treated as Calling In.
+                        intEvent = RunCmdItem.RunCmdEvent.CallingIn;
+
+                        if (row.Length == 6) intEvent = (RunCmdItem.RunCmdEvent)Convert.ToInt32(row[5]);
+
+                        result.Add(new RunCmdItemDataGrid
+                            {
+                                Order = rowOrder,
+                                MatchValue = strMatchValue,
+                                MatchExp = strMatchExp,
+                                CmdLine = strCommand,
+                                CmdArg = strArgument,
+                                CmdType = intType,
+                                CmdEvent = intEvent
+                            });
+                    }
+                    catch (Exception ex) { Logger.Log("Config RunCmd: " + ex.ToString()); }
                 }
             }
             catch (Exception ex) { Logger.Log("Config RunCmd: " + ex.ToString()); }
