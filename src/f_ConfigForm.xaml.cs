@@ -235,8 +235,8 @@ namespace RalbeTo
         /// </summary>
         private void setConfigValues()
         {
-            // Assignments run in order inside one try. If one throws, such as int.Parse on
-            // non-numeric text, every later value is left unassigned and earlier ones stay set.
+            // Assignments run in order inside one try. If one throws, every later value is left
+            // unassigned and earlier ones stay set. Text that is not a number keeps the stored value.
             try
             {
                 config.CustomBalloon.Value = (bool)cbCustomBalloon.IsChecked;
@@ -246,9 +246,9 @@ namespace RalbeTo
                 config.ContactLookupSearchKnownContact.Value = (bool)cbSearcKnownContact.IsChecked;
                 config.ContactLookupCopyToClipboard.Value = (bool)cbCopyFoundContact.IsChecked;
                 config.ContactLookupTelsearchAPIKey.Value = tbAPIKey.Text;
-                config.CustomBalloonOffsetX.Value = int.Parse(tbCustomBalloonPosX.Text);
-                config.CustomBalloonOffsetY.Value = int.Parse(tbCustomBalloonPosY.Text);
-                config.CustomBalloonDisplayTime.Value = int.Parse(tbCustomBalloonDisplayTime.Text);              
+                if (int.TryParse(tbCustomBalloonPosX.Text, out int intPosX)) { config.CustomBalloonOffsetX.Value = intPosX; }
+                if (int.TryParse(tbCustomBalloonPosY.Text, out int intPosY)) { config.CustomBalloonOffsetY.Value = intPosY; }
+                if (int.TryParse(tbCustomBalloonDisplayTime.Text, out int intDisplayTime)) { config.CustomBalloonDisplayTime.Value = intDisplayTime; }
                 config.DebugLogging.Value = (bool)cbDebugLogging.IsChecked;
 
                 // Index 0 is the "(System)" entry added by FillcmbLanguage. It stores the current
