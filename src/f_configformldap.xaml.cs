@@ -37,7 +37,8 @@ namespace RalbeTo
         private void cmdOk_Click(object sender, RoutedEventArgs e)
         {
             // Values are copied into config before closing. A failure there is logged inside
-            // setConfigValues, and the dialog still returns true.
+            // setConfigValues, and the dialog still returns true. A port that is not a number
+            // keeps the stored port.
             setConfigValues();
 
             this.DialogResult = true;
@@ -76,9 +77,9 @@ namespace RalbeTo
             try
             {
                 config.ContactLookupLDAPServer.Value = tbLDAPServer.Text;
-                // Port text that is not a number throws here. The fields after it are then left
-                // unassigned.
-                config.ContactLookupLDAPServerPort.Value = Int32.Parse(tbLDAPServerPort.Text);
+                // Port text that is not a number keeps the stored port; the fields after it are
+                // still saved.
+                if (Int32.TryParse(tbLDAPServerPort.Text, out int intPort)) { config.ContactLookupLDAPServerPort.Value = intPort; }
                 config.ContactLookupLDAPUser.Value = tbLDAPUser.Text;
                 config.ContactLookupLDAPPassword.Value = tbLDAPPassword.Password;
                 config.ContactLookupLDAPBaseDN.Value = tbLDAPBaseDN.Text;
