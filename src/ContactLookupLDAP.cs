@@ -66,10 +66,11 @@ namespace RalbeTo
                 strPath = "LDAP://" + pLDAPServer + ":" + pLDAPServerPort + "/" + pLDAPBaseDN;
                 Logger.Log("LDAP Connection path: " + strPath);
 
-                // Without a user name, the entry is opened with no credentials.
+                // Without a user name, the entry is opened with no credentials. With one, the bind
+                // is secure, signed and sealed, so the password never crosses in clear text.
                 using (DirectoryEntry deLDAP = string.IsNullOrEmpty(pLDAPUser) ? new DirectoryEntry(strPath)
                     { AuthenticationType = AuthenticationTypes.None } : 
-                    new DirectoryEntry(strPath, pLDAPUser, pLDAPPassword, AuthenticationTypes.None))
+                    new DirectoryEntry(strPath, pLDAPUser, pLDAPPassword, AuthenticationTypes.Secure | AuthenticationTypes.Signing | AuthenticationTypes.Sealing))
                 {
                     dsLDAP = new DirectorySearcher(deLDAP);
                     dsLDAP.SearchScope = SearchScope.Subtree;
