@@ -160,7 +160,7 @@ namespace RalbeTo
                                         case "homephone":
                                             adrFound.TelephoneNumber = strFoundValue;
                                             break;
-                                        case "mobilenumber":
+                                        case "mobile":
                                             adrFound.MobileNumber = strFoundValue;
                                             break;
                                         case "othertelephone":
