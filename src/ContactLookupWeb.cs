@@ -98,6 +98,11 @@ namespace RalbeTo
             {
                 Logger.Log("ContactLookupWeb: Exception: " + ex.ToString());
             }
+            finally
+            {
+                // Closes the response and its stream also when reading or parsing threw.
+                if (objResponse != null) objResponse.Close();
+            }
 
             return objAddress;
         }
