@@ -79,6 +79,7 @@ namespace RalbeTo
                 System.Drawing.Image tempImage = icon.ToBitmap();
                 MemoryStream MyMemoryStream = new MemoryStream();
                 tempImage.Save(MyMemoryStream, System.Drawing.Imaging.ImageFormat.Png);
+                tempImage.Dispose();
 
                 System.Windows.Media.Imaging.BitmapImage MyBitmapImage = new System.Windows.Media.Imaging.BitmapImage();
                 MyBitmapImage.BeginInit();
