@@ -38,6 +38,11 @@ namespace RalbeTo
                 if (this.mutex != null && this.ownsMutex)
                 {
                     this.mutex.ReleaseMutex();
+                }
+                // Every instance closes its handle, the first one after releasing.
+                if (this.mutex != null)
+                {
+                    this.mutex.Close();
                     this.mutex = null;
                 }
             }
