@@ -162,8 +162,8 @@ namespace RalbeTo
           {
             case "content":
               {
-                string[] strAgr = node.InnerText.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
-                foreach (string strLine in strAgr)
+                string[] strLines = node.InnerText.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+                foreach (string strLine in strLines)
                 {
                   CompleteAddress += strLine.Trim() + "\r\n";
                 }

@@ -11,7 +11,7 @@ using System.Windows.Input;
 namespace RalbeTo
 {
     /// <summary>
-    /// Interaktionslogik für f_ConfigForm.xaml
+    /// Interaktionslogik für ConfigForm.xaml
     /// </summary>
     public partial class ConfigForm : Window
     {
@@ -143,8 +143,8 @@ namespace RalbeTo
                 cbEnablePOR.IsChecked = config.EnablePOR.Value;
                 cbEnablePOR.IsEnabled = (config.EnablePOR.Source != ConfigSource.GPO);              
 
-                cbSearcKnownContact.IsChecked = config.ContactLookupSearchKnownContact.Value;
-                cbSearcKnownContact.IsEnabled = (config.ContactLookupSearchKnownContact.Source != ConfigSource.GPO);
+                cbSearchKnownContact.IsChecked = config.ContactLookupSearchKnownContact.Value;
+                cbSearchKnownContact.IsEnabled = (config.ContactLookupSearchKnownContact.Source != ConfigSource.GPO);
 
                 cbCopyFoundContact.IsChecked = config.ContactLookupCopyToClipboard.Value;
                 cbCopyFoundContact.IsEnabled = (config.ContactLookupCopyToClipboard.Source != ConfigSource.GPO);
@@ -193,16 +193,16 @@ namespace RalbeTo
                 // The numbers are ModalityDisconnectReason values cast to int. They must match
                 // that enum, because they are cast back when saving. A stored value outside 0, 4,
                 // 5 and 6 leaves the combo with no selection, and saving then keeps that value.
-                List<ComboBoxPairs> TList = new List<ComboBoxPairs>();
+                List<ComboBoxPairs> lstRejectModes = new List<ComboBoxPairs>();
 
-                TList.Add(new ComboBoxPairs((FindResource("cfgBusyRejectModeNone")).ToString(), 0));
-                TList.Add(new ComboBoxPairs((FindResource("cfgBusyRejectModeDecline")).ToString(), 4));
-                TList.Add(new ComboBoxPairs((FindResource("cfgBusyRejectModeDeclineEverywhere")).ToString(), 5));
-                TList.Add(new ComboBoxPairs((FindResource("cfgBusyRejectModeReplyByIM")).ToString(), 6));
+                lstRejectModes.Add(new ComboBoxPairs((FindResource("cfgBusyRejectModeNone")).ToString(), 0));
+                lstRejectModes.Add(new ComboBoxPairs((FindResource("cfgBusyRejectModeDecline")).ToString(), 4));
+                lstRejectModes.Add(new ComboBoxPairs((FindResource("cfgBusyRejectModeDeclineEverywhere")).ToString(), 5));
+                lstRejectModes.Add(new ComboBoxPairs((FindResource("cfgBusyRejectModeReplyByIM")).ToString(), 6));
 
                 cmbBusyRejectMode.DisplayMemberPath = "_Key";
                 cmbBusyRejectMode.SelectedValuePath = "_Value";
-                cmbBusyRejectMode.ItemsSource = TList;
+                cmbBusyRejectMode.ItemsSource = lstRejectModes;
 
                 cmbBusyRejectMode.SelectedValue = (int)config.BusyDisconnectReason.Value;
                 cmbBusyRejectMode.IsEnabled = (config.BusyDisconnectReason.Source != ConfigSource.GPO);
@@ -211,14 +211,14 @@ namespace RalbeTo
                 // between them.
                 cmbBusyRejectModeDelegate.DisplayMemberPath = "_Key";
                 cmbBusyRejectModeDelegate.SelectedValuePath = "_Value";
-                cmbBusyRejectModeDelegate.ItemsSource = TList;
+                cmbBusyRejectModeDelegate.ItemsSource = lstRejectModes;
 
                 cmbBusyRejectModeDelegate.SelectedValue = (int)config.BusyDisconnectReasonDelegated.Value;
                 cmbBusyRejectModeDelegate.IsEnabled = (config.BusyDisconnectReasonDelegated.Source != ConfigSource.GPO);
 
                 cmbBusyRejectModeForward.DisplayMemberPath = "_Key";
                 cmbBusyRejectModeForward.SelectedValuePath = "_Value";
-                cmbBusyRejectModeForward.ItemsSource = TList;
+                cmbBusyRejectModeForward.ItemsSource = lstRejectModes;
 
                 cmbBusyRejectModeForward.SelectedValue = (int)config.BusyDisconnectReasonForwarded.Value;
                 cmbBusyRejectModeForward.IsEnabled = (config.BusyDisconnectReasonForwarded.Source != ConfigSource.GPO);
@@ -243,7 +243,7 @@ namespace RalbeTo
                 config.EnableContactLookup.Value = (bool)cbEnableContactLookup.IsChecked;
                 config.EnableBusyCalls.Value = (bool)cbEnableBusyCalls.IsChecked;
                 config.EnableHotkeyDialer.Value = (bool)cbEnableHotkeyDialer.IsChecked;
-                config.ContactLookupSearchKnownContact.Value = (bool)cbSearcKnownContact.IsChecked;
+                config.ContactLookupSearchKnownContact.Value = (bool)cbSearchKnownContact.IsChecked;
                 config.ContactLookupCopyToClipboard.Value = (bool)cbCopyFoundContact.IsChecked;
                 config.ContactLookupTelsearchAPIKey.Value = tbAPIKey.Text;
                 if (int.TryParse(tbCustomBalloonPosX.Text, out int intPosX)) { config.CustomBalloonOffsetX.Value = intPosX; }

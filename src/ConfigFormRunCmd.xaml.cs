@@ -56,8 +56,8 @@ namespace RalbeTo
                 int rowOrder = 0;
                 string[] row;
                 string strMatchValue, strMatchExp, strCommand, strArgument;
-                RunCmdItem.RunCmdType intType;
-                RunCmdItem.RunCmdEvent intEvent;
+                RunCmdItem.RunCmdType objType;
+                RunCmdItem.RunCmdEvent objEvent;
 
                 foreach (string strItem in config.RunCmdItems.Value)
                 {
@@ -83,11 +83,11 @@ namespace RalbeTo
                         strCommand = row[2];
                         strArgument = row[3];
                         // The type is stored as the enum's integer value.
-                        intType = (RunCmdItem.RunCmdType)Convert.ToInt32(row[4]);
+                        objType = (RunCmdItem.RunCmdType)Convert.ToInt32(row[4]);
                         // A five-field entry has no event field and is treated as Calling In.
-                        intEvent = RunCmdItem.RunCmdEvent.CallingIn;
+                        objEvent = RunCmdItem.RunCmdEvent.CallingIn;
 
-                        if (row.Length == 6) intEvent = (RunCmdItem.RunCmdEvent)Convert.ToInt32(row[5]);
+                        if (row.Length == 6) objEvent = (RunCmdItem.RunCmdEvent)Convert.ToInt32(row[5]);
 
                         result.Add(new RunCmdItemDataGrid
                             {
@@ -96,8 +96,8 @@ namespace RalbeTo
                                 MatchExp = strMatchExp,
                                 CmdLine = strCommand,
                                 CmdArg = strArgument,
-                                CmdType = intType,
-                                CmdEvent = intEvent
+                                CmdType = objType,
+                                CmdEvent = objEvent
                             });
                     }
                     catch (Exception ex) { Logger.Log("Config RunCmd: " + ex.ToString()); }

@@ -56,7 +56,7 @@ namespace RalbeTo
 
             try
             {
-                int intCutIndex = 0, boolFoundIndex = 0;
+                int intCutIndex = 0, intFound = 0;
                 string strPath, strFoundValue;
                 DirectorySearcher dsLDAP;
                 ResultPropertyCollection pCollection;
@@ -77,7 +77,7 @@ namespace RalbeTo
 
                     // Stops at the first hit. For example, with "4930123" and cutDigits 2 it tries
                     // "4930123", then "493012", then "49301".
-                    while (intCutIndex <= cutDigits && boolFoundIndex == 0)
+                    while (intCutIndex <= cutDigits && intFound == 0)
                     {
                         strPhoneNumberCut = strPhoneNumber.Substring(0, strPhoneNumber.Length - intCutIndex);
                         // Escaping comes before the filter is formatted, so characters in the
@@ -88,7 +88,7 @@ namespace RalbeTo
                         if (pResult != null)
                         {
                             strFoundValue = "";
-                            boolFoundIndex = 1;
+                            intFound = 1;
 
                             adrFound.IsFound = true;
                             adrFound.DataSource = "LDAP";
@@ -99,16 +99,16 @@ namespace RalbeTo
 
                             foreach (String strEntry in pCollection.PropertyNames)
                             {
-                                foreach (Object pMemberCollection in pCollection[strEntry])
+                                foreach (Object pMemberValue in pCollection[strEntry])
                                 {
                                     // Binary attribute values are decoded as UTF-8 text.
-                                    if (pMemberCollection.GetType().ToString() == "System.Byte[]")
+                                    if (pMemberValue.GetType().ToString() == "System.Byte[]")
                                     {
-                                        strFoundValue = ByteArrayToString((byte[])pMemberCollection);
+                                        strFoundValue = ByteArrayToString((byte[])pMemberValue);
                                     }
                                     else
                                     {
-                                        strFoundValue = pMemberCollection.ToString();
+                                        strFoundValue = pMemberValue.ToString();
                                     }
 
                                     Logger.Log("LDAP Result: " + strEntry + "=" + strFoundValue);

@@ -10,7 +10,7 @@ namespace RalbeTo
         /// The caller sets this before showing the window to prefill the box. After OK it holds the
         /// entered text.
         /// </summary>
-        public string contactEnpoint = string.Empty;
+        public string contactEndpoint = string.Empty;
 
         public ContactSearchForm()
         {
@@ -21,7 +21,7 @@ namespace RalbeTo
         {
             // The text is copied before DialogResult is set, because setting it on a modal window
             // closes the window.
-            contactEnpoint = dfContactEndpoint.Text;
+            contactEndpoint = dfContactEndpoint.Text;
 
             this.DialogResult = true;
         }
@@ -32,9 +32,9 @@ namespace RalbeTo
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            if (!string.IsNullOrEmpty(contactEnpoint))
+            if (!string.IsNullOrEmpty(contactEndpoint))
             {
-                dfContactEndpoint.Text = contactEnpoint;
+                dfContactEndpoint.Text = contactEndpoint;
             }
             else
             {

@@ -675,10 +675,10 @@ namespace RalbeTo
             {
                 ContactSearchForm win = new ContactSearchForm();
                 win.Owner = this;
-                win.contactEnpoint = config.BusyContactURI.Value;
+                win.contactEndpoint = config.BusyContactURI.Value;
                 if (win.ShowDialog() == true)
                 {
-                    config.BusyContactURI.Value = win.contactEnpoint;
+                    config.BusyContactURI.Value = win.contactEndpoint;
                 }
             }
             catch (Exception ex)

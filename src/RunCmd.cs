@@ -59,13 +59,13 @@ namespace RalbeTo
 
             try
             {
-                foreach (RunCmdItem RunCmdItemItem in Items)
+                foreach (RunCmdItem objItem in Items)
                 {
-                    if (RunCmdItemItem.CmdEvent == objRunCmdEvent)
+                    if (objItem.CmdEvent == objRunCmdEvent)
                     {
                         try
                         {
-                            Regex objRegex = new Regex(RunCmdItemItem.MatchExp);
+                            Regex objRegex = new Regex(objItem.MatchExp);
                             Match objMatch = objRegex.Match(strCallerAddress);
 
                             if (objMatch.Success)
@@ -78,7 +78,7 @@ namespace RalbeTo
                                 {
                                     strMatch = objRegexMatchItem.Value;
 
-                                    if (RunCmdItemItem.CmdType == RunCmdItem.RunCmdType.URL)
+                                    if (objItem.CmdType == RunCmdItem.RunCmdType.URL)
                                     {
                                         strMatch = System.Web.HttpUtility.UrlEncode(strMatch);
                                     }
@@ -90,16 +90,16 @@ namespace RalbeTo
                                     lstMatch.Add(strMatch);
                                 }
 
-                                string strCmdLine = string.Format(RunCmdItemItem.CmdLine, lstMatch.ToArray());
-                                string strCmdArgs = string.Format(RunCmdItemItem.CmdArgs, lstMatch.ToArray());
+                                string strCmdLine = string.Format(objItem.CmdLine, lstMatch.ToArray());
+                                string strCmdArgs = string.Format(objItem.CmdArgs, lstMatch.ToArray());
 
-                                if (RunCmdItemItem.CmdType == RunCmdItem.RunCmdType.URL)
+                                if (objItem.CmdType == RunCmdItem.RunCmdType.URL)
                                 {
                                     strCmdLine = strCmdLine + "?" + strCmdArgs;
                                     strCmdArgs = string.Empty;
                                 }
 
-                                Logger.Log("RunCmd: Execute " + RunCmdItemItem.CmdType.ToString() + ": " + strCmdLine + " Arguments: " + strCmdArgs);
+                                Logger.Log("RunCmd: Execute " + objItem.CmdType.ToString() + ": " + strCmdLine + " Arguments: " + strCmdArgs);
 
                                 System.Diagnostics.Process.Start(strCmdLine, strCmdArgs);
 
@@ -113,7 +113,7 @@ namespace RalbeTo
                         }
                         catch (Exception ex)
                         {
-                            Logger.Log("RunCmd: Error occured in item: " + RunCmdItemItem.CmdType.ToString() + ": " + RunCmdItemItem.CmdLine + " Arguments: " + RunCmdItemItem.CmdArgs + " : " + ex.ToString());
+                            Logger.Log("RunCmd: Error occured in item: " + objItem.CmdType.ToString() + ": " + objItem.CmdLine + " Arguments: " + objItem.CmdArgs + " : " + ex.ToString());
                         }
                     }
                 }
