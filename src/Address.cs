@@ -262,7 +262,7 @@ namespace RalbeTo
           Firstname = objAddress.firstname;
           Name = objAddress.lastname;
           Organisation = objAddress.company;
-          Adresse = (objAddress.location.street + " " + objAddress.location.streetnumber).ToString().Trim();
+          Adresse = (objAddress.location.street + " " + objAddress.location.streetnumber).Trim();
           ZIP = objAddress.location.zipcode;
           City = objAddress.location.city;
           if (objAddress.location.country != "DE")

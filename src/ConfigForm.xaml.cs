@@ -36,7 +36,7 @@ namespace RalbeTo
             if (config.DisableUserConfig.Value)
             {
                 this.cmdOk.IsEnabled = false;
-                tbConfigDisabled.Visibility = Visibility.Visible; ;
+                tbConfigDisabled.Visibility = Visibility.Visible;
             }
             else { tbConfigDisabled.Visibility = Visibility.Hidden; }
 
@@ -190,15 +190,15 @@ namespace RalbeTo
 
                 #region cmbBusyRejectMode
 
-                // The numbers are ModalityDisconnectReason values cast to int. They must match
-                // that enum, because they are cast back when saving. A stored value outside 0, 4,
-                // 5 and 6 leaves the combo with no selection, and saving then keeps that value.
+                // The values are ModalityDisconnectReason values cast to int, and are cast back
+                // when saving. A stored value outside these four leaves the combo with no
+                // selection, and saving then keeps that value.
                 List<ComboBoxPairs> lstRejectModes = new List<ComboBoxPairs>();
 
-                lstRejectModes.Add(new ComboBoxPairs((FindResource("cfgBusyRejectModeNone")).ToString(), 0));
-                lstRejectModes.Add(new ComboBoxPairs((FindResource("cfgBusyRejectModeDecline")).ToString(), 4));
-                lstRejectModes.Add(new ComboBoxPairs((FindResource("cfgBusyRejectModeDeclineEverywhere")).ToString(), 5));
-                lstRejectModes.Add(new ComboBoxPairs((FindResource("cfgBusyRejectModeReplyByIM")).ToString(), 6));
+                lstRejectModes.Add(new ComboBoxPairs(FindResource("cfgBusyRejectModeNone").ToString(), (int)ModalityDisconnectReason.None));
+                lstRejectModes.Add(new ComboBoxPairs(FindResource("cfgBusyRejectModeDecline").ToString(), (int)ModalityDisconnectReason.Decline));
+                lstRejectModes.Add(new ComboBoxPairs(FindResource("cfgBusyRejectModeDeclineEverywhere").ToString(), (int)ModalityDisconnectReason.DeclineEverywhere));
+                lstRejectModes.Add(new ComboBoxPairs(FindResource("cfgBusyRejectModeReplyByIM").ToString(), (int)ModalityDisconnectReason.ReplyOther));
 
                 cmbBusyRejectMode.DisplayMemberPath = "_Key";
                 cmbBusyRejectMode.SelectedValuePath = "_Value";
@@ -269,10 +269,10 @@ namespace RalbeTo
 
                 // The bits match ModifierKeys (Alt 1, Control 2, Shift 4, Windows 8). For example,
                 // Ctrl plus Shift gives 6.
-                config.HotKeyDialModifier.Value = (ModifierKeys)((cbHotkeyDialerShift.IsChecked == true ? (UInt32)4 : 0) |
-                            (cbHotkeyDialerAlt.IsChecked == true ? (UInt32)1 : 0) |
-                            (cbHotkeyDialerCtrl.IsChecked == true ? (UInt32)2 : 0) |
-                            (cbHotkeyDialerWindows.IsChecked == true ? (UInt32)8 : 0));
+                config.HotKeyDialModifier.Value = (cbHotkeyDialerShift.IsChecked == true ? ModifierKeys.Shift : ModifierKeys.None) |
+                            (cbHotkeyDialerAlt.IsChecked == true ? ModifierKeys.Alt : ModifierKeys.None) |
+                            (cbHotkeyDialerCtrl.IsChecked == true ? ModifierKeys.Control : ModifierKeys.None) |
+                            (cbHotkeyDialerWindows.IsChecked == true ? ModifierKeys.Windows : ModifierKeys.None);
                 config.HotKeyDialKey.Value = pHotkeyDialerKey;
 
                 // A combo with no selection (a stored reason that is not listed) keeps the stored reason.

@@ -98,14 +98,14 @@ namespace RalbeTo
 	private void cmdOk_Click(object sender, RoutedEventArgs e)
 	{
             config.ContactLookupPatterns.Value = SaveContactLookupSource((List<ContactLookupSource>)ContactLookupSources.ItemsSource);
-            base.DialogResult = true;
-            base.Close();
+            this.DialogResult = true;
+            this.Close();
 	}
 
 	private void cmdCancel_Click(object sender, RoutedEventArgs e)
 	{
-            base.DialogResult = false;
-            base.Close();
+            this.DialogResult = false;
+            this.Close();
         }
     }
 }

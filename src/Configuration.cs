@@ -727,7 +727,7 @@ namespace RalbeTo
                 // default pattern it reads "1:^(\+41(?!7[5-9])\d{9}|\+423\d{7})$". The array has
                 // two slots: the pattern entry and a null second element. Code that reads
                 // ContactLookupPatterns has to accept that null entry.
-                string[] t = { (0x00000001).ToString() + ":" + pTelPattern.Value, null };
+                string[] t = { ((int)ContactLookup.DatasourceType.TelSearchCH).ToString() + ":" + pTelPattern.Value, null };
                 // This assignment only happens while the pattern list is empty, so a list that
                 // already holds entries is never overwritten here.
                 pContactLookupPatterns.Value = t;

@@ -61,8 +61,6 @@ namespace RalbeTo
             get { return (string)GetValue(BalloonTextProperty); }
             set {
                 SetValue(BalloonTextProperty, value);
-                double txtHeight = content.ActualHeight;
-                double balloonTop = content.Margin.Top;
             }
         }
 
