@@ -136,10 +136,10 @@ namespace RalbeTo
         private ConfigModalityDisconnectReason pBusyDisconnectReason = new ConfigModalityDisconnectReason("BusyDisconnectReason", ModalityDisconnectReason.Busy);
 
         /// <summary>
-        /// Delegated busy calls are disconnected with Expired by default, unlike the Busy reason
+        /// Delegated busy calls are disconnected with Timeout by default, unlike the Busy reason
         /// used for direct calls.
         /// </summary>
-        private ConfigModalityDisconnectReason pBusyDisconnectReasonDelegated = new ConfigModalityDisconnectReason("BusyDisconnectReasonDelegated", ModalityDisconnectReason.Expired);
+        private ConfigModalityDisconnectReason pBusyDisconnectReasonDelegated = new ConfigModalityDisconnectReason("BusyDisconnectReasonDelegated", ModalityDisconnectReason.Timeout);
 
         /// <summary>
         /// Forwarded busy calls send no disconnect reason by default.

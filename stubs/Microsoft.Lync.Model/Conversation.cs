@@ -5,17 +5,16 @@ using System.Collections.Generic;
 namespace Microsoft.Lync.Model.Conversation
 {
     /// <summary>
-    /// Reason given when a modality is rejected or disconnected. The numbers are the SDK's;
-    /// Expired stands after them.
+    /// Reason given when a modality is rejected or disconnected. The numbers are the SDK's.
     /// </summary>
     public enum ModalityDisconnectReason
     {
         None = 0,
+        Timeout = 1,
         Busy = 2,
         Decline = 4,
         DeclineEverywhere = 5,
-        ReplyOther = 6,
-        Expired = 7
+        ReplyOther = 6
     }
 
     public enum ModalityTypes
