@@ -361,7 +361,7 @@ namespace RalbeTo
         }
 
         /// <summary>
-        /// Enables or disables "Presence of Rooms"
+        /// Enables or disables the presence rules
         /// </summary>
         public ConfigBoolean EnablePOR
         {
@@ -590,7 +590,7 @@ namespace RalbeTo
         }
 
         // ------------------------
-        // Presence of Rooms Options
+        // Presence Rule Options
         // ------------------------
 
         public ConfigStringArray PORItems

@@ -31,7 +31,6 @@ namespace RalbeTo
             HttpWebResponse objResponse = null;
             string strQuery = null;
             string strResult = String.Empty;
-            string content = String.Empty;
 
             Address objAddress = new Address();
 
